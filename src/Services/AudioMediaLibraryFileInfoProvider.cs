@@ -463,7 +463,9 @@ public sealed class AudioMediaLibraryFileInfoProvider : MediaLibraryFileInfoProv
         return encoding switch
         {
             0 => Encoding.Latin1.GetString(data),
-            1 => Encoding.Unicode.GetString(data),
+            // A byte-order mark picks the byte order of encoding 1 and is not part of the text.
+            1 when data.StartsWith((ReadOnlySpan<byte>)[0xFE, 0xFF]) => Encoding.BigEndianUnicode.GetString(data[2..]),
+            1 => Encoding.Unicode.GetString(data.StartsWith((ReadOnlySpan<byte>)[0xFF, 0xFE]) ? data[2..] : data),
             2 => Encoding.BigEndianUnicode.GetString(data),
             3 => Encoding.UTF8.GetString(data),
             _ => Encoding.Latin1.GetString(data),
