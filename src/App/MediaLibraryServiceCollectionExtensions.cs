@@ -1,5 +1,6 @@
 using BrinoRex.Core.Discovery;
 using BrinoRex.Core.Maui;
+using BrinoRex.Modules.MediaLibrary.Components.Pages;
 using BrinoRex.Modules.MediaLibrary.Discovery;
 using BrinoRex.Modules.MediaLibrary.Services;
 using Microsoft.AspNetCore.Builder;
@@ -33,6 +34,8 @@ public static class MediaLibraryServiceCollectionExtensions
         services.TryAddSingleton<IMediaLibraryPreviewQueue, MediaLibraryPreviewQueue>();
         services.TryAddSingleton<IMediaLibraryFixtureSourceFactory, MediaLibraryFixtureSourceFactory>();
         services.AddSingleton<IDiscoveryAppTileProvider, MediaLibraryDiscoveryAppTileProvider>();
+        // One model per page instance; the page disposes it.
+        services.TryAddTransient<MediaLibraryPageModel>();
         return services;
     }
 

@@ -14,7 +14,6 @@ using BrinoRex.Blazor.Presentation;
 using BrinoRex.Modules.MediaLibrary.Localization;
 using BrinoRex.Modules.MediaLibrary.Models;
 using BrinoRex.Modules.MediaLibrary.Services;
-using BrinoRex.Shell.Platform;
 
 namespace BrinoRex.Modules.MediaLibrary.Components.Pages;
 

@@ -17,7 +17,7 @@ public sealed partial class MediaLibraryPageModel : Blazor.Presentation.SxPageMo
         /// equal node created elsewhere is handled the same way.
         /// </summary>
         public static SourceTreeNode All { get; } = new(null, null, IsAllMedia: true);
-        public static SourceTreeNode AllSources { get; } = new(null, null, IsAllSources: true);
+        public static SourceTreeNode AllSources { get; } = new(null, null, IsAllMedia: false, IsAllSources: true);
     }
 }
 

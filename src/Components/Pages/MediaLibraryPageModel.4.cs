@@ -5,16 +5,8 @@ using System.Linq;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using BrinoRex.AI.Abstractions.Capabilities;
-using BrinoRex.App;
-using BrinoRex.Blazor.Components.Adaptive;
-using BrinoRex.Blazor.Components.Input;
-using BrinoRex.Blazor.Components.Layout;
 using BrinoRex.Blazor.Components.SxTree;
-using BrinoRex.Blazor.Media;
 using BrinoRex.Blazor.Presentation;
-using BrinoRex.Blazor.Runtime;
-using BrinoRex.Blazor.Services;
-using BrinoRex.Blazor.DragDrop;
 using BrinoRex.Core;
 using BrinoRex.Modules.MediaLibrary.Models;
 
@@ -54,13 +46,14 @@ public sealed partial class MediaLibraryPageModel
 
         // Presets listed in _hiddenPresetFilters are left out. Code is never offered as a preset
         // row here, though folders can still get its icon.
-        items.AddRange([
+        items.AddRange(new[]
+        {
             MediaLibraryKind.Video,
             MediaLibraryKind.Audio,
             MediaLibraryKind.Picture,
             MediaLibraryKind.Document,
             MediaLibraryKind.DiscImage
-        ]
+        }
             .Where(kind => !_hiddenPresetFilters.Contains(kind))
             .Select(kind =>
             {
@@ -158,7 +151,7 @@ public sealed partial class MediaLibraryPageModel
                     ["data-media-library-source-fixture"] = summary.Source.IsFixture ? "true" : "false",
                     ["data-media-library-source-selected"] = string.Equals(_selectedSourceId, summary.Source.Id, StringComparison.Ordinal) && string.IsNullOrWhiteSpace(_selectedFolderPath) ? "true" : "false"
                 },
-                Data = new SourceTreeNode(summary.Source.Id, summary, IsAll: false, IsVirtual: false)
+                Data = new SourceTreeNode(summary.Source.Id, summary, IsAllMedia: false)
             };
         }));
 

@@ -3,7 +3,6 @@ using BrinoRex.Blazor.Presentation;
 using BrinoRex.Modules.MediaLibrary.App;
 using BrinoRex.AI.Abstractions.Capabilities;
 using BrinoRex.Modules.MediaLibrary.Models;
-using BrinoRex.Modules.MediaLibrary.Components.Shared;
 using BrinoRex.Modules.MediaLibrary.Services;
 using BrinoRex.Core.Maui;
 using System;

@@ -300,7 +300,7 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
     /// <summary>
     /// Without a queue, a new empty snapshot is returned on every read.
     /// </summary>
-    public MediaLibraryPreviewQueueSnapshot PreviewQueueSnapshot => _previewQueue?.Snapshot ?? new MediaLibraryPreviewQueueSnapshot();
+    public MediaLibraryPreviewQueueSnapshot PreviewQueueSnapshot => _previewQueue?.Snapshot ?? new MediaLibraryPreviewQueueSnapshot { QueuedCount = 0, RunningCount = 0, ReadyCount = 0 };
 
     public int PreviewResultCount => _previewResultsByKey.Count;
 
@@ -520,7 +520,7 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
         // is applied.
         if (sources.Count == 0)
         {
-            ApplyPendingSources(sources, showLoading: false);
+            ApplyPendingSources(sources, isLoading: false);
             return;
         }
 
