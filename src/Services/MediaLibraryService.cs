@@ -320,8 +320,9 @@ public sealed class MediaLibraryService : IMediaLibraryService
 
 			// Preserve the locally scanned source list/count, but replace unreadable offline or failed source contents
 			// with the last successful physical scan until the source comes back or the user intentionally rescans.
+			// A disabled source shows nothing, as in the cached snapshot.
 			var fallback = FindCacheEntry(cache, scan.Source);
-			if (fallback is not null)
+			if (fallback is not null && scan.Source.Enabled)
 			{
 				var fallbackItems = BuildCachedItems(scan.Source, fallback);
 				items.AddRange(fallbackItems);

@@ -1,6 +1,8 @@
 using BrinoRex.Core;
 using BrinoRex.Modules.MediaLibrary.App;
+using BrinoRex.Modules.MediaLibrary.Components.Pages;
 using BrinoRex.Modules.MediaLibrary.Localization;
+using BrinoRex.Modules.MediaLibrary.Models;
 using BrinoRex.Modules.MediaLibrary.Services;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -11,11 +13,14 @@ namespace BrinoRex.Modules.MediaLibrary.Tests;
 /// </summary>
 public sealed class TestLibrary : IDisposable
 {
-    public TestLibrary(MemoryUserPreferences? preferences = null)
+    private readonly Action<IServiceCollection>? _configure;
+
+    public TestLibrary(Action<IServiceCollection>? configure = null)
     {
         Root = Directory.CreateTempSubdirectory("media-library-test-").FullName;
-        Preferences = preferences ?? new MemoryUserPreferences();
-        Services = Build(Preferences, Root);
+        Preferences = new MemoryUserPreferences();
+        _configure = configure;
+        Services = Build();
     }
 
     public string Root { get; }
@@ -37,18 +42,45 @@ public sealed class TestLibrary : IDisposable
     }
 
     /// <summary>A second set of services over the same preferences, as after a restart.</summary>
-    public ServiceProvider Restart() => Build(Preferences, Root);
+    public ServiceProvider Restart() => Build();
+
+    /// <summary>A page model as the registration builds it, initialised and done with its first scan.</summary>
+    public async Task<MediaLibraryPageModel> OpenPageModelAsync()
+    {
+        var model = Get<MediaLibraryPageModel>();
+        var sourceCount = (await Get<IMediaLibraryService>().GetSourcesAsync()).Count;
+        await model.InitializeAsync();
+        await WaitUntilAsync(() => model.Sources.Count == sourceCount && IsSettled(model));
+        return model;
+    }
+
+    public static bool IsSettled(MediaLibraryPageModel model) =>
+        !model.IsLoading && model.Sources.All(summary => summary.Status is not (MediaLibrarySourceStatus.Ready or MediaLibrarySourceStatus.Scanning));
+
+    public static async Task WaitUntilAsync(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > deadline)
+                throw new TimeoutException("The condition did not hold within 10 seconds.");
+            await Task.Delay(10);
+        }
+    }
 
     public void Dispose()
     {
-        Services.Dispose();
+        Services.DisposeAsync().AsTask().GetAwaiter().GetResult();
         Directory.Delete(Root, recursive: true);
     }
 
-    private static ServiceProvider Build(IUserPreferences preferences, string root) =>
-        new ServiceCollection()
-            .AddSingleton(preferences)
+    private ServiceProvider Build()
+    {
+        var services = new ServiceCollection()
+            .AddSingleton<IUserPreferences>(Preferences)
             .AddSingleton<IBrinoRexLocalizer>(new ResourceBrinoRexLocalizer(MediaLibraryStrings.ResourceManager))
-            .AddMediaLibrary(options => options.FixtureRootPath = Path.Combine(root, "fixture", MediaLibrary.Models.MediaLibrarySource.GeneratedFilesSourceId))
-            .BuildServiceProvider();
+            .AddMediaLibrary(options => options.FixtureRootPath = Path.Combine(Root, "fixture", MediaLibrarySource.GeneratedFilesSourceId));
+        _configure?.Invoke(services);
+        return services.BuildServiceProvider();
+    }
 }
