@@ -4,7 +4,8 @@ namespace BrinoRex.Modules.MediaLibrary.Services;
 
 /// <summary>
 /// Pictures: the image itself is the thumbnail, preview and playback where a browser can show it;
-/// other formats get an external tool's thumbnail or a generated card.
+/// other formats get an external tool's thumbnail or a generated card. Playback uses the kind the
+/// player shows pictures with, AnimatedImage.
 /// </summary>
 public sealed class ImageMediaLibraryFileInfoProvider : MediaLibraryFileInfoProviderBase
 {
@@ -22,7 +23,7 @@ public sealed class ImageMediaLibraryFileInfoProvider : MediaLibraryFileInfoProv
             displayName: "Built-in image provider",
             priority: 105,
             extensions: [".jpg", ".jpeg", ".png", ".gif", ".webp", ".heic", ".heif", ".tif", ".tiff", ".bmp", ".raw", ".dng", ".avif"],
-            capabilities: MediaLibraryFileCapabilities.Metadata | MediaLibraryFileCapabilities.Thumbnail | MediaLibraryFileCapabilities.Preview | MediaLibraryFileCapabilities.Playback,
+            capabilities: MediaLibraryFileCapabilities.Metadata | MediaLibraryFileCapabilities.Thumbnail | MediaLibraryFileCapabilities.Preview,
             icon: "image")
     {
     }
@@ -59,7 +60,7 @@ public sealed class ImageMediaLibraryFileInfoProvider : MediaLibraryFileInfoProv
         {
             ItemId = item.Id,
             ProviderId = ProviderId,
-            Kind = MediaLibraryPlaybackKind.Image,
+            Kind = MediaLibraryPlaybackKind.AnimatedImage,
             Uri = picture.Uri,
             WebUri = picture.WebUri,
             MimeType = picture.MimeType,

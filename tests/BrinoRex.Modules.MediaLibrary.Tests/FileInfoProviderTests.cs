@@ -102,7 +102,7 @@ public class FileInfoProviderTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Picture_is_its_own_thumbnail_and_image_playback()
+    public async Task Picture_is_its_own_thumbnail_and_playback()
     {
         var photo = Item("photo");
 
@@ -110,7 +110,7 @@ public class FileInfoProviderTests : IAsyncLifetime
         var playback = await _registry.GetPlaybackAsync(photo);
 
         Assert.Equal(new Uri(photo.FullPath).AbsoluteUri, thumbnail.Uri);
-        Assert.Equal((MediaLibraryPlaybackKind.Image, "image/png"), (playback!.Kind, playback.MimeType));
+        Assert.Equal((MediaLibraryPlaybackKind.AnimatedImage, "image/png"), (playback!.Kind, playback.MimeType));
         Assert.Equal(thumbnail.WebUri, playback.WebUri);
     }
 

@@ -195,7 +195,7 @@ public partial class MediaLibrary
             __builder5.AddAttribute(191, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                 __builder6.AddContent(192, L["MediaLibrary.ScanLibrary"]);
             }));
-            __builder5.AddAttribute(193, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new global::System.Func<System.Threading.Tasks.Task>(model.RefreshLibraryAsync))));
+            __builder5.AddAttribute(193, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new global::System.Func<System.Threading.Tasks.Task>(model.RefreshLibraryAsync))));
             __builder5.CloseComponent();
             __builder5.AddMarkupContent(194, "\n                                    ");
             __builder5.OpenComponent<BrinoRex.Blazor.Components.SxMenuItem>(195);
@@ -205,7 +205,7 @@ public partial class MediaLibrary
             __builder5.AddAttribute(198, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                 __builder6.AddContent(199, L["CommonActions.StopScan"]);
             }));
-            __builder5.AddAttribute(200, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new global::System.Func<System.Threading.Tasks.Task>(model.StopScanAsync))));
+            __builder5.AddAttribute(200, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new global::System.Func<System.Threading.Tasks.Task>(model.StopScanAsync))));
             __builder5.CloseComponent();
             __builder5.AddMarkupContent(201, "\n                                    ");
             __builder5.OpenComponent<BrinoRex.Blazor.Components.SxMenuItem>(202);
@@ -216,7 +216,7 @@ public partial class MediaLibrary
             __builder5.AddAttribute(205, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                 __builder6.AddContent(206, L["MediaLibrary.SelectionMode"]);
             }));
-            __builder5.AddAttribute(207, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new global::System.Action(model.ToggleSelectionMode))));
+            __builder5.AddAttribute(207, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new global::System.Action(model.ToggleSelectionMode))));
             __builder5.CloseComponent();
             __builder5.AddMarkupContent(208, "\n                                    ");
             __builder5.OpenComponent<BrinoRex.Blazor.Components.SxMenuItem>(209);
@@ -225,7 +225,7 @@ public partial class MediaLibrary
             __builder5.AddAttribute(212, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                 __builder6.AddContent(213, L["MediaLibrary.Selection.PreviewSelected"]);
             }));
-            __builder5.AddAttribute(214, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new global::System.Func<System.Threading.Tasks.Task>(model.PreviewSelectedItemsAsync))));
+            __builder5.AddAttribute(214, "OnClick", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new global::System.Func<System.Threading.Tasks.Task>(model.PreviewSelectedItemsAsync))));
             __builder5.CloseComponent();
         }));
         __builder4.CloseComponent();
@@ -404,7 +404,7 @@ public partial class MediaLibrary
             __builder4.AddComponentParameter(324, "OnToggleFavorite", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<BrinoRex.Modules.MediaLibrary.Models.MediaLibraryItem>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Modules.MediaLibrary.Models.MediaLibraryItem>(this, new global::System.Func<BrinoRex.Modules.MediaLibrary.Models.MediaLibraryItem, System.Threading.Tasks.Task>(model.ToggleFavoriteAsync))));
             // Reports the visible range to the model, which can then work on the items currently
             // in view.
-            __builder4.AddComponentParameter(325, "VisibleRangeChanged", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<BrinoRex.Modules.MediaLibrary.Models.MediaLibraryVisibleRange>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Modules.MediaLibrary.Models.MediaLibraryVisibleRange>(this, new global::System.Func<BrinoRex.Modules.MediaLibrary.Models.MediaLibraryVisibleRange, System.Threading.Tasks.Task>(model.HandleVirtualVisibleRangeChangedAsync))));
+            __builder4.AddComponentParameter(325, "VisibleRangeChanged", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<BrinoRex.Modules.MediaLibrary.Components.Pages.MediaLibraryVisibleRange>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Modules.MediaLibrary.Components.Pages.MediaLibraryVisibleRange>(this, new global::System.Func<BrinoRex.Modules.MediaLibrary.Components.Pages.MediaLibraryVisibleRange, System.Threading.Tasks.Task>(model.HandleVirtualVisibleRangeChangedAsync))));
             __builder4.CloseComponent();
             __builder4.CloseElement();
         }

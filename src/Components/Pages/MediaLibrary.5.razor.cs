@@ -90,7 +90,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             // internally starts fresh when the section is expanded again.
             if (!model.FiltersCollapsed)
             {
-                __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree>(379);
+                __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree.SxTreeView>(379);
                 __builder4.AddAttribute(380, "Items", model.FilterTreeItems);
                 // The handler returns a Task. EventCallback awaits it before re-rendering apf, so
                 // any changes made after the await are shown.
@@ -155,7 +155,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             // hiding it.
             if (!model.SourcesCollapsed)
             {
-                __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree>(425);
+                __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree.SxTreeView>(425);
                 __builder4.AddAttribute(426, "Items", model.SourceTreeItems);
                 __builder4.AddAttribute(427, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(apf, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleSourceTreeSelectedAsync)));
                 __builder4.AddAttribute(428, "ItemActionsPlacement", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Models.TreeItemActionsPlacement>(BrinoRex.Blazor.Models.TreeItemActionsPlacement.TrailingRow));
@@ -219,7 +219,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             }
             else if (!model.FoldersCollapsed)
             {
-                __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree>(465);
+                __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree.SxTreeView>(465);
                 __builder4.AddAttribute(466, "Items", model.FolderTreeItems);
                 // Only the folder tree is virtualized, so only the rows near the viewport are
                 // rendered. VirtualItemSize gives each row a fixed height of 32. OverscanCount

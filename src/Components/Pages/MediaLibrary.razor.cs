@@ -34,6 +34,8 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
         // The module exists only if the player was toggled at least once, so disposal may have
         // nothing to release.
         if (_playerModule is not null) await _playerModule.DisposeAsync();
+        Model.Changed -= HandleModelChanged;
+        await Model.DisposeAsync();
     }
 
     // ── Tree item action renderers ───────────────────────────────────────
@@ -97,7 +99,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
     {
         // Any one of the item kind, the TextPreview capability flag or a "text/" MIME type is
         // enough to treat the item as text.
-        return item.Kind is MediaLibraryKind.TextDocument or MediaLibraryKind.Code ||
+        return item.Kind is MediaLibraryKind.Text or MediaLibraryKind.Code ||
                item.Capabilities.HasFlag(MediaLibraryFileCapabilities.TextPreview) ||
                item.MimeType?.StartsWith("text/", StringComparison.OrdinalIgnoreCase) == true;
     }

@@ -44,8 +44,6 @@ namespace BrinoRex.Blazor.Components
 
     public enum ObjectFit { Contain }
 
-    public enum MessageBarIntent { Info }
-
     public sealed record SxVirtualCollectionItemContext<TItem>(TItem Item, int Index, bool DeferActions);
 
     public sealed record SxVirtualCollectionVisibleRange(SxVirtualCollectionViewMode ViewMode, int StartIndex, int Count);
