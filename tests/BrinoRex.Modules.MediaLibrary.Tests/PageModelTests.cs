@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using BrinoRex.App.CloudStorage;
 using BrinoRex.Modules.MediaLibrary.Components.Pages;
 using BrinoRex.Modules.MediaLibrary.Models;
@@ -9,7 +8,7 @@ namespace BrinoRex.Modules.MediaLibrary.Tests;
 
 public class PageModelTests : IAsyncLifetime
 {
-    private readonly TestLibrary _library = new(services => services.AddSingleton<ICloudStorageProviderRegistry>(new StalledCloud()));
+    private readonly TestLibrary _library = new(services => services.AddSingleton<ICloudStorageProviderRegistry>(new TestClouds.StalledCloud()));
     private MediaLibraryPageModel _model = null!;
     private string _mediaId = "";
     private string _otherId = "";
@@ -205,20 +204,4 @@ public class PageModelTests : IAsyncLifetime
 
     private void Write(string relativePath, byte[] content, int minutesAgo) =>
         File.SetLastWriteTimeUtc(_library.Write(relativePath, content), DateTime.UtcNow.AddMinutes(-minutesAgo));
-
-    /// <summary>A cloud drive whose listing never ends until the scan is cancelled.</summary>
-    private sealed class StalledCloud : ICloudStorageProviderRegistry, ICloudStorageProvider
-    {
-        public ICloudStorageProvider? GetProvider(string providerId) => providerId == "stalled" ? this : null;
-
-        public Task<CloudStorageAuthorizationResult> AuthorizeAsync(CloudStorageLocation location, CancellationToken cancellationToken = default) =>
-            throw new NotSupportedException();
-
-        public async IAsyncEnumerable<CloudStorageFile> EnumerateFilesAsync(
-            CloudStorageLocation location, CloudStorageEnumerationOptions options, string account, [EnumeratorCancellation] CancellationToken cancellationToken)
-        {
-            await Task.Delay(Timeout.Infinite, cancellationToken);
-            yield break;
-        }
-    }
 }

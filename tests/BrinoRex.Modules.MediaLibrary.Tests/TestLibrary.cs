@@ -74,13 +74,16 @@ public sealed class TestLibrary : IDisposable
         Directory.Delete(Root, recursive: true);
     }
 
-    private ServiceProvider Build()
+    /// <summary>The host's part: preferences, the localizer over the module's strings, the module.</summary>
+    public IServiceCollection Register(IServiceCollection services)
     {
-        var services = new ServiceCollection()
+        services
             .AddSingleton<IUserPreferences>(Preferences)
             .AddSingleton<IBrinoRexLocalizer>(new ResourceBrinoRexLocalizer(MediaLibraryStrings.ResourceManager))
             .AddMediaLibrary(options => options.FixtureRootPath = Path.Combine(Root, "fixture", MediaLibrarySource.GeneratedFilesSourceId));
         _configure?.Invoke(services);
-        return services.BuildServiceProvider();
+        return services;
     }
+
+    private ServiceProvider Build() => Register(new ServiceCollection()).BuildServiceProvider();
 }
