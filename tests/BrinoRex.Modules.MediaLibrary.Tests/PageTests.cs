@@ -29,6 +29,9 @@ public class PageTests : BunitContext, IAsyncLifetime
         JSInterop.Mode = JSRuntimeMode.Loose;
         _page = Render<Page>();
         WaitForItems("notes", "beach");
+        // Interactions start once the background thumbnails are in, so no render runs between a
+        // lookup and its click.
+        _page.WaitForAssertion(() => Assert.Equal("2", _page.Find("[data-media-library-page]").GetAttribute("data-media-library-preview-result-count")), TimeSpan.FromSeconds(5));
     }
 
     async Task IAsyncLifetime.DisposeAsync()
@@ -41,7 +44,9 @@ public class PageTests : BunitContext, IAsyncLifetime
     public async Task Page_lists_the_folder_items_newest_first_with_their_source()
     {
         Assert.Equal("2 items", _page.Find(".sx-badge").TextContent);
-        Assert.Contains("Media", _page.Find("[data-media-library-tree=sources][data-media-library-source-kind=LocalFolder]").TextContent);
+        var source = _page.Find("[data-media-library-tree=sources][data-media-library-source-kind=LocalFolder]");
+        Assert.Contains("Media", source.TextContent);
+        Assert.Equal("Online", source.GetAttribute("data-media-library-source-status"));
     }
 
     [Fact]

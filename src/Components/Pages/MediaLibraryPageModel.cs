@@ -567,7 +567,9 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
             RebuildItemIndexes();
             NormalizeSelection();
             ApplyFilters();
-            // The control tree is not rebuilt after the scan, only the folder tree.
+            // The source rows carry the scanned status, so the control tree is rebuilt with the
+            // folder tree.
+            RebuildControlTreeItems();
             RebuildFolderTreeItems();
             QueuePreviewWindow();
         }
