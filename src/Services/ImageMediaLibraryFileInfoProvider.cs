@@ -43,8 +43,9 @@ public sealed class ImageMediaLibraryFileInfoProvider : MediaLibraryFileInfoProv
                 State = MediaLibraryThumbnailState.Ready,
                 Icon = Icon,
                 MimeType = mimeType,
-                Uri = BuildLocalPreviewUri(item),
-                WebUri = BuildLocalPreviewWebUri(item, mimeType),
+                // IsBrowserImage already found the file readable.
+                Uri = new Uri(item.FullPath).AbsoluteUri,
+                WebUri = MediaLibraryPreviewAssetStore.RegisterFile(item.FullPath, mimeType),
                 Origin = MediaLibraryPreviewOrigin.Source,
             };
         }

@@ -394,12 +394,16 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
         await RefreshLibraryAsync();
     }
 
-    private string FormatDimensions(int? width, int? height, MediaLibraryItem item) =>
-        width is > 0 && height is > 0
-            ? $"{width.Value.ToString(CultureInfo.CurrentCulture)} × {height.Value.ToString(CultureInfo.CurrentCulture)}"
-            : GetPreviewDimensions(item) is { Width: > 0, Height: > 0 } preview
-                ? $"{preview.Width.Value.ToString(CultureInfo.CurrentCulture)} × {preview.Height.Value.ToString(CultureInfo.CurrentCulture)}"
-                : _l["MediaLibrary.Unknown"];
+    /// <summary>
+    /// The given size wins; a cached preview's size is the fallback.
+    /// </summary>
+    private string FormatDimensions(int? width, int? height, MediaLibraryItem item)
+    {
+        var (knownWidth, knownHeight) = width is > 0 && height is > 0 ? (width, height) : GetPreviewDimensions(item);
+        return knownWidth is > 0 && knownHeight is > 0
+            ? $"{knownWidth.Value.ToString(CultureInfo.CurrentCulture)} × {knownHeight.Value.ToString(CultureInfo.CurrentCulture)}"
+            : _l["MediaLibrary.Unknown"];
+    }
 
     private static bool HasLocalContent(MediaLibraryItem item) =>
         !item.IsVirtual && !string.IsNullOrWhiteSpace(item.FullPath) && !item.FullPath.Contains("://", StringComparison.Ordinal) && File.Exists(item.FullPath);
