@@ -39,8 +39,8 @@ public sealed class DemoMediaLibraryFileInfoProvider : MediaLibraryFileInfoProvi
                 MediaLibraryKind.Document => "file-lines",
                 MediaLibraryKind.DiscImage => "compact-disc",
                 MediaLibraryKind.Text => "file-lines",
-                MediaLibraryKind.Code => "code",
-                MediaLibraryKind.Project => "film",
+                MediaLibraryKind.Code => "file-code",
+                MediaLibraryKind.Project => "diagram-project",
                 _ => "file"
             }
         };

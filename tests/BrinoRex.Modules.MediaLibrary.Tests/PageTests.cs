@@ -62,6 +62,13 @@ public class PageTests : BunitContext, IAsyncLifetime
 
         WaitForItems("clip", "notes", "beach");
         Assert.Empty(_page.FindAll("[role=dialog]"));
+
+        // An edit keeps the source's id and place.
+        var id = SourceRow().GetAttribute("data-media-library-source-id");
+        await SourceMenu("Edit source");
+        await _page.Find("[role=dialog] input[aria-label=Name]").ChangeAsync("Photos");
+        await Button("Save").ClickAsync(new());
+        _page.WaitForAssertion(() => Assert.Equal((id, "Photos", 2), (SourceRow().GetAttribute("data-media-library-source-id"), SourceRow().QuerySelector(".sx-tree-item")!.TextContent.Trim(), _page.FindAll("[data-media-library-source-kind=LocalFolder]").Count)));
     }
 
     [Fact]
@@ -94,6 +101,14 @@ public class PageTests : BunitContext, IAsyncLifetime
 
         WaitForItems("notes");
         Assert.Contains(_page.FindAll("[data-media-library-filter-kind=smart]"), row => row.TextContent.Contains("Notes"));
+
+        await FilterMenu("Edit filter");
+        await _page.Find("[role=dialog] input[aria-label='Name contains']").ChangeAsync("bea");
+        await Button("Save").ClickAsync(new());
+        WaitForItems("beach");
+        await FilterMenu("Delete filter");
+        Assert.Empty(_page.FindAll("[data-media-library-filter-kind=smart]"));
+        WaitForItems("notes", "beach");
     }
 
     [Fact]
@@ -107,8 +122,14 @@ public class PageTests : BunitContext, IAsyncLifetime
     }
 
     [Fact]
-    public async Task Removing_a_source_after_confirmation_empties_the_library()
+    public async Task Disabled_source_hides_its_items_and_removing_it_after_confirmation_empties_the_library()
     {
+        await SourceMenu("Disable");
+        _page.WaitForAssertion(() => Assert.Equal("Offline", SourceRow().GetAttribute("data-media-library-source-status")));
+        WaitForItems();
+        await SourceMenu("Enable");
+        WaitForItems("notes", "beach");
+
         await SourceMenu("Remove");
         Assert.Contains("Remove Media from the library?", _page.Find("[role=dialog]").TextContent);
         await Button("Remove source").ClickAsync(new());
@@ -119,7 +140,7 @@ public class PageTests : BunitContext, IAsyncLifetime
     }
 
     [Fact]
-    public async Task Remove_all_can_be_cancelled()
+    public async Task Remove_all_can_be_cancelled_or_confirmed()
     {
         await Click("[data-media-library-source-id=all] [aria-haspopup=menu]");
         await Button("Remove all sources", "[role=menuitem]").ClickAsync(new());
@@ -128,6 +149,12 @@ public class PageTests : BunitContext, IAsyncLifetime
 
         Assert.Empty(_page.FindAll("[role=dialog]"));
         WaitForItems("notes", "beach");
+
+        await Click("[data-media-library-source-id=all] [aria-haspopup=menu]");
+        await Button("Remove all sources", "[role=menuitem]").ClickAsync(new());
+        await Button("Remove all sources", "[role=dialog] button").ClickAsync(new());
+        WaitForItems();
+        Assert.Empty(await _library.Get<IMediaLibraryService>().GetSourcesAsync());
     }
 
     [Fact]
@@ -141,13 +168,20 @@ public class PageTests : BunitContext, IAsyncLifetime
     }
 
     [Fact]
-    public async Task Shift_click_selects_the_range_from_the_first_click()
+    public async Task Shift_click_selects_the_range_ctrl_click_toggles_and_keys_select_all_or_none()
     {
         await Select("notes");
         await Select("beach", shift: true);
 
         Assert.All(_page.FindAll("[data-media-library-item]"), item => Assert.Equal("true", item.GetAttribute("data-media-library-selected")));
         Assert.Equal("2 selected", _page.Find(".media-library-selection-summary").TextContent);
+
+        await Select("notes", ctrl: true);
+        Assert.Equal(("false", "1 selected"), (Item("notes").GetAttribute("data-media-library-selected"), _page.Find(".media-library-selection-summary").TextContent));
+        await _page.Find("[data-media-library-virtual-viewport]").KeyDownAsync(new KeyboardEventArgs { Key = "a", CtrlKey = true });
+        Assert.Equal("2 selected", _page.Find(".media-library-selection-summary").TextContent);
+        await _page.Find("[data-media-library-virtual-viewport]").KeyDownAsync(new KeyboardEventArgs { Key = "Escape" });
+        Assert.Equal("0 selected", _page.Find(".media-library-selection-summary").TextContent);
     }
 
     [Fact]
@@ -171,8 +205,14 @@ public class PageTests : BunitContext, IAsyncLifetime
     }
 
     [Fact]
-    public async Task Player_shows_the_text_item_and_steps_to_the_next_selected_item()
+    public async Task Player_shows_text_marks_long_text_truncated_and_steps_through_the_selection()
     {
+        _library.Write("media/long.txt", new string('x', 300_000));
+        await Click("[data-media-library-action=refresh-library]");
+        WaitForItems("long", "notes", "beach");
+        await Item("long").QuerySelector("[data-media-library-action=preview-item]")!.ClickAsync(new());
+        _page.WaitForAssertion(() => Assert.Contains("Only the start of the file is shown.", _page.Find("[role=dialog]").TextContent));
+
         await Select("notes");
         await Select("beach", shift: true);
         await Click("[data-media-library-action=preview-selection]");
@@ -181,6 +221,8 @@ public class PageTests : BunitContext, IAsyncLifetime
         await Click("[data-media-library-player-action=next-item]");
 
         _page.WaitForAssertion(() => Assert.Equal("beach", _page.Find("[role=dialog] .sx-dialog-title").TextContent));
+        await Click("[data-media-library-player-action=previous-item]");
+        _page.WaitForAssertion(() => Assert.Equal("notes", _page.Find("[role=dialog] .sx-dialog-title").TextContent));
     }
 
     [Fact]
@@ -199,10 +241,12 @@ public class PageTests : BunitContext, IAsyncLifetime
         WaitForItems("notes", "beach");
     }
 
+    private IElement SourceRow() => _page.Find("[data-media-library-tree=sources][data-media-library-source-kind=LocalFolder]");
+
     private IElement Item(string name) => _page.Find($"[data-media-library-item][aria-label='{name}']");
 
-    private Task Select(string name, bool shift = false) =>
-        Item(name).QuerySelector("[data-media-library-action=select-item]")!.ClickAsync(new MouseEventArgs { ShiftKey = shift });
+    private Task Select(string name, bool shift = false, bool ctrl = false) =>
+        Item(name).QuerySelector("[data-media-library-action=select-item]")!.ClickAsync(new MouseEventArgs { ShiftKey = shift, CtrlKey = ctrl });
 
     private Task Click(string selector) => _page.Find(selector).ClickAsync(new());
 
@@ -211,8 +255,14 @@ public class PageTests : BunitContext, IAsyncLifetime
 
     private async Task SourceMenu(string text)
     {
-        await Click("[data-media-library-tree=sources][data-media-library-source-kind=LocalFolder] [aria-haspopup=menu]");
+        await SourceRow().QuerySelector("[aria-haspopup=menu]")!.ClickAsync(new());
         await Button(text, "[role=menuitem]").ClickAsync(new());
+    }
+
+    private async Task FilterMenu(string text)
+    {
+        await Click("[data-media-library-filter-kind=smart] [aria-haspopup=menu]");
+        await Button(text, "[data-media-library-filter-kind=smart] [role=menuitem]").ClickAsync(new());
     }
 
     private void WaitForItems(params string[] names) =>

@@ -5,6 +5,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using BrinoRex.AI.Abstractions.Capabilities;
+using BrinoRex.App;
 using BrinoRex.Blazor.Components.SxTree;
 using BrinoRex.Blazor.Presentation;
 using BrinoRex.Core;

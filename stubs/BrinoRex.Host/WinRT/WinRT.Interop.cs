@@ -1,21 +1,19 @@
 // Stand-in for the Windows-runtime interop names that the generated GlobalVtableLookup calls
-// (WinRT.ComWrappersSupport and the ABI.System method tables). It only records the lookups a module
-// registers; there is no Windows runtime to hand them to here.
+// (WinRT.ComWrappersSupport and the ABI.System method tables). Registering a lookup does nothing:
+// there is no Windows runtime to hand it to here.
 using System.Runtime.InteropServices;
 
 namespace WinRT
 {
     public static class ComWrappersSupport
     {
-        public static List<Func<Type, ComWrappers.ComInterfaceEntry[]?>> InterfaceEntriesLookups { get; } = [];
+        public static void RegisterTypeComInterfaceEntriesLookup(Func<Type, ComWrappers.ComInterfaceEntry[]?> lookup)
+        {
+        }
 
-        public static List<Func<Type, string?>> RuntimeClassNameLookups { get; } = [];
-
-        public static void RegisterTypeComInterfaceEntriesLookup(Func<Type, ComWrappers.ComInterfaceEntry[]?> lookup) =>
-            InterfaceEntriesLookups.Add(lookup);
-
-        public static void RegisterTypeRuntimeClassNameLookup(Func<Type, string?> lookup) =>
-            RuntimeClassNameLookups.Add(lookup);
+        public static void RegisterTypeRuntimeClassNameLookup(Func<Type, string?> lookup)
+        {
+        }
     }
 }
 
