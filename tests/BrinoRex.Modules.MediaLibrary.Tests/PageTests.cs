@@ -136,7 +136,7 @@ public class PageTests : BunitContext, IAsyncLifetime
 
         _page.WaitForAssertion(() => Assert.Equal("Add source", _page.Find(".media-library-state button").TextContent.Trim()));
         Assert.Empty(_page.FindAll("[data-media-library-item]"));
-        Assert.Empty(_library.Get<IMediaLibraryService>().GetSourcesAsync().Result);
+        Assert.Empty(await _library.Get<IMediaLibraryService>().GetSourcesAsync());
     }
 
     [Fact]
