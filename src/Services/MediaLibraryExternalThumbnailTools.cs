@@ -64,34 +64,39 @@ internal static class MediaLibraryExternalThumbnailTools
         var cachePath = Path.Combine(cacheDirectory, cacheKey + ".png");
         Directory.CreateDirectory(cacheDirectory);
         // An existing cache file is returned as-is without any tool being run; cached files are
-        // never removed here.
+        // never removed here. Tools write to a file of their own that is moved into place only
+        // when whole, so a killed, empty or concurrent run never leaves a broken cache file.
         if (!File.Exists(cachePath))
         {
+            var workPath = Path.Combine(cacheDirectory, $"{cacheKey}.{Guid.NewGuid():N}.png");
             // Order of attempts: platform frame grabber for video, then ffmpeg, then Quick Look on
             // macOS only. Each later step runs only if the earlier ones failed.
             var generated =
                 item.Kind == MediaLibraryKind.Video &&
-                await MediaLibraryAppleThumbnailTools.TryGenerateVideoFrameAsync(item, cachePath, pixelSize, cancellationToken).ConfigureAwait(false);
+                await MediaLibraryAppleThumbnailTools.TryGenerateVideoFrameAsync(item, workPath, pixelSize, cancellationToken).ConfigureAwait(false);
             if (!generated && item.Kind == MediaLibraryKind.Video)
             {
-                generated = await TryGenerateVideoFrameWithFfmpegAsync(item.FullPath, cachePath, pixelSize, cancellationToken).ConfigureAwait(false);
+                generated = await TryGenerateVideoFrameWithFfmpegAsync(item.FullPath, workPath, pixelSize, cancellationToken).ConfigureAwait(false);
             }
             else if (!generated && item.Kind == MediaLibraryKind.Audio)
             {
-                generated = await TryGenerateAudioCoverWithFfmpegAsync(item.FullPath, cachePath, pixelSize, cancellationToken).ConfigureAwait(false);
+                generated = await TryGenerateAudioCoverWithFfmpegAsync(item.FullPath, workPath, pixelSize, cancellationToken).ConfigureAwait(false);
             }
 
             if (!generated && (OperatingSystem.IsMacOS() || OperatingSystem.IsMacCatalyst()))
             {
-                generated = await TryGenerateWithQuickLookAsync(item.FullPath, cachePath, pixelSize, cancellationToken).ConfigureAwait(false);
+                generated = await TryGenerateWithQuickLookAsync(item.FullPath, workPath, pixelSize, cancellationToken).ConfigureAwait(false);
             }
 
-            // A tool can exit successfully without writing output, so the file's existence is
-            // checked again before it is reported as ready.
-            if (!generated || !File.Exists(cachePath))
+            // A tool can exit successfully without writing output, so the file is checked again
+            // before it is reported as ready.
+            if (!generated || !File.Exists(workPath) || new FileInfo(workPath).Length == 0)
             {
+                try { File.Delete(workPath); } catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { }
                 return null;
             }
+
+            File.Move(workPath, cachePath, overwrite: true);
         }
 
         var result = new MediaLibraryPreviewResult

@@ -69,10 +69,9 @@ internal static class MediaLibraryGeneratedPreviewAssets
 
     private static string HashKey(IReadOnlyList<string> parts)
     {
-        // Blank or whitespace-only parts are dropped before joining, so ["a", "", "b"] and ["a",
-        // "b"] give the same file name. A part that itself contains "|" can also collide with a
-        // different split of the same text.
-        var raw = string.Join("|", parts.Where(part => !string.IsNullOrWhiteSpace(part)));
+        // Each part is prefixed with its length, so blank parts keep their place and a part that
+        // itself contains "|" can't match a different split of the same text.
+        var raw = string.Join("|", parts.Select(part => $"{part?.Length}:{part}"));
         var hash = SHA256.HashData(Encoding.UTF8.GetBytes(raw));
         // Keeps the first 16 hex characters, which is 64 of the 256 hash bits.
         return Convert.ToHexString(hash).ToLowerInvariant()[..16];

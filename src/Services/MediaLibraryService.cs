@@ -249,6 +249,9 @@ public sealed class MediaLibraryService : IMediaLibraryService
 			? Math.Clamp(progress.NextSourceIndex, 0, sources.Count)
 			: 0;
 		var cacheChanged = false;
+		// Saved progress never passes a source this run could not read, so a resumed scan reads
+		// it again instead of reporting its cached listing as Online.
+		var unreadSourceIndex = sources.Count;
 		var items = new List<MediaLibraryItem>();
 		var summaries = new List<MediaLibrarySourceSummary>();
 		for (var sourceIndex = 0; sourceIndex < sources.Count; sourceIndex++)
@@ -256,9 +259,9 @@ public sealed class MediaLibraryService : IMediaLibraryService
 			cancellationToken.ThrowIfCancellationRequested();
 			var source = sources[sourceIndex];
 			// Sources before the resume point are rebuilt from the scan cache instead of being
-			// rescanned. If a source has no cache entry, control falls through and it is scanned
-			// normally.
-			if (sourceIndex < resumeIndex)
+			// rescanned. If a source has no cache entry or has been disabled since, control falls
+			// through and it is scanned normally.
+			if (sourceIndex < resumeIndex && source.Enabled)
 			{
 				var cachedResume = FindCacheEntry(cache, source);
 				if (cachedResume is not null)
@@ -277,11 +280,11 @@ public sealed class MediaLibraryService : IMediaLibraryService
 						scanCursor: BuildScanCursor(sourceIndex, sources.Count),
 						resumeState: $"Resumed source {sourceIndex + 1} of {sources.Count} from the last saved scan progress."));
 					// Progress is saved after every source, on every path through the loop, so an
-					// interruption resumes at the next unfinished source.
+					// interruption resumes at the next unfinished source or the first unread one.
 					SaveScanProgress(new MediaLibraryScanProgressDocument(
 						ScanProgressVersion,
 						sourceListFingerprint,
-						sourceIndex + 1,
+						Math.Min(sourceIndex + 1, unreadSourceIndex),
 						DateTimeOffset.UtcNow));
 					continue;
 				}
@@ -313,7 +316,7 @@ public sealed class MediaLibraryService : IMediaLibraryService
 				SaveScanProgress(new MediaLibraryScanProgressDocument(
 					ScanProgressVersion,
 					sourceListFingerprint,
-					sourceIndex + 1,
+					Math.Min(sourceIndex + 1, unreadSourceIndex),
 					DateTimeOffset.UtcNow));
 				continue;
 			}
@@ -338,10 +341,11 @@ public sealed class MediaLibraryService : IMediaLibraryService
 					lastError: scan.Detail,
 					scanCursor: BuildScanCursor(sourceIndex, sources.Count),
 					resumeState: "Showing cached listing because the current scan could not read this source."));
+				unreadSourceIndex = Math.Min(unreadSourceIndex, sourceIndex);
 				SaveScanProgress(new MediaLibraryScanProgressDocument(
 					ScanProgressVersion,
 					sourceListFingerprint,
-					sourceIndex + 1,
+					unreadSourceIndex,
 					DateTimeOffset.UtcNow));
 				continue;
 			}
@@ -355,10 +359,11 @@ public sealed class MediaLibraryService : IMediaLibraryService
 				scanCompletedAtUtc: scanCompletedAtUtc,
 				lastError: scan.Status is MediaLibrarySourceStatus.Offline or MediaLibrarySourceStatus.Error ? scan.Detail : null,
 				scanCursor: BuildScanCursor(sourceIndex, sources.Count)));
+			unreadSourceIndex = Math.Min(unreadSourceIndex, sourceIndex);
 			SaveScanProgress(new MediaLibraryScanProgressDocument(
 				ScanProgressVersion,
 				sourceListFingerprint,
-				sourceIndex + 1,
+				unreadSourceIndex,
 				DateTimeOffset.UtcNow));
 		}
 

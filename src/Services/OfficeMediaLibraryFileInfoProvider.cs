@@ -235,13 +235,13 @@ public sealed partial class OfficeMediaLibraryFileInfoProvider()
         lines.AppendLine("<rect x=\"48\" y=\"56\" width=\"92\" height=\"10\" rx=\"5\" fill=\"#2f6f9f\" opacity=\"0.45\"/>");
         lines.AppendLine($"<text x=\"48\" y=\"98\" font-family=\"system-ui, -apple-system, BlinkMacSystemFont, 'Segoe UI', sans-serif\" font-size=\"26\" font-weight=\"800\" fill=\"#17324d\">{title}</text>");
 
-        var y = 128;
-        // Up to three more runs become bullets spaced 22 units apart, from y 128 to 172, just
-        // above the footer at 176.
+        var y = 124;
+        // Up to three more runs become bullets spaced 18 units apart, from y 124 to 160, clear
+        // of the footer at 176.
         foreach (var text in textRuns.Skip(1).Take(3))
         {
             lines.AppendLine($"<text x=\"54\" y=\"{y}\" font-family=\"system-ui, -apple-system, BlinkMacSystemFont, 'Segoe UI', sans-serif\" font-size=\"14\" fill=\"#51677b\">• {EscapeSvgText(Truncate(text, 34))}</text>");
-            y += 22;
+            y += 18;
         }
 
         lines.AppendLine($"<text x=\"48\" y=\"176\" font-family=\"system-ui, -apple-system, BlinkMacSystemFont, 'Segoe UI', sans-serif\" font-size=\"11\" fill=\"#7890a6\">{footer}</text>");

@@ -93,10 +93,14 @@ public class FileInfoProviderTests : IAsyncLifetime
     {
         var text = await _registry.GetPreviewAsync(new MediaLibraryPreviewRequest(Item("notes"), MediaLibraryPreviewSize.Large, null));
         var code = await _registry.GetPreviewAsync(new MediaLibraryPreviewRequest(Item("Program"), MediaLibraryPreviewSize.Large, null));
+        var spaced = Item("notes") with { Id = "spaced", FullPath = _library.Write("other/notes.txt", "first line\n\nsecond line") };
+        var spacedText = await _registry.GetPreviewAsync(new MediaLibraryPreviewRequest(spaced, MediaLibraryPreviewSize.Large, null));
         await using var stream = await _registry.OpenReadAsync(Item("notes"));
 
         Assert.Equal(MediaLibraryPreviewOrigin.GeneratedFromTextContent, text.Origin);
         Assert.Contains("second line", text.InlineSvgMarkup);
+        // The same name with a blank line in another place is another preview.
+        Assert.NotEqual(text.InlineSvgMarkup, spacedText.InlineSvgMarkup);
         Assert.Contains("class Program {}", code.InlineSvgMarkup);
         Assert.Equal("first line\nsecond line", await new StreamReader(stream!).ReadToEndAsync());
     }

@@ -1,3 +1,4 @@
+using BrinoRex.App.CloudStorage;
 using BrinoRex.Modules.MediaLibrary.Models;
 using BrinoRex.Modules.MediaLibrary.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -79,6 +80,34 @@ public class MediaLibraryServiceTests
         Assert.NotNull(cached);
         Assert.Equal(snapshot.Items.Select(item => item.Id), cached.Items.Select(item => item.Id));
         Assert.All(cached.Items, item => Assert.True(item.IsCached));
+    }
+
+    [Fact]
+    public async Task Resumed_scan_reads_again_a_source_it_could_not_read_or_that_was_disabled_since()
+    {
+        using var library = new TestLibrary(services => services
+            .AddSingleton<ICloudStorageProviderRegistry>(new TestClouds.StalledCloud())
+            .Configure<MediaLibraryOptions>(options => options.SourceScanTimeout = TimeSpan.FromSeconds(1)));
+        library.Write("kept/beach.png", [1]);
+        library.Write("card/song.mp3", [0]);
+        var service = library.Get<IMediaLibraryService>();
+        await service.AddSourceAsync(MediaLibrarySource.Create("Kept", MediaLibrarySourceKind.LocalFolder, Path.Combine(library.Root, "kept")));
+        await service.AddSourceAsync(MediaLibrarySource.Create("Card", MediaLibrarySourceKind.RemovableFolder, Path.Combine(library.Root, "card")));
+        await service.ScanAsync();
+        await service.AddSourceAsync(MediaLibrarySource.Create("Drive", MediaLibrarySourceKind.CloudDrive, "cloud://stalled/me", providerId: "stalled", providerAccessKey: "me"));
+        Directory.Delete(Path.Combine(library.Root, "card"), recursive: true);
+
+        // The scan is stopped at the stalled drive, after Kept was read and the card was not.
+        using (var stop = new CancellationTokenSource(TimeSpan.FromMilliseconds(500)))
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service.ScanAsync(stop.Token));
+        var sources = await service.GetSourcesAsync();
+        await service.SaveSourcesAsync([sources[0] with { Enabled = false }, .. sources.Skip(1)]);
+        var snapshot = await service.ScanAsync();
+
+        Assert.Equal(
+            [MediaLibrarySourceStatus.Offline, MediaLibrarySourceStatus.Offline, MediaLibrarySourceStatus.Scanning],
+            snapshot.Sources.Select(summary => summary.Status));
+        Assert.Equal(["song"], snapshot.Items.Select(item => item.Name));
     }
 
     [Fact]

@@ -193,7 +193,7 @@ public partial class MediaLibraryListItem : BrinoRex.Blazor.Components.SxCompone
                 var inlineUri = ResolvePlaybackUri(playback);
                 // When neither WebUri nor Uri resolves to a value, the static preview surface
                 // below is used instead of an element with no src.
-                if (inlineUri is not null)
+                if (!string.IsNullOrWhiteSpace(inlineUri))
                 {
                     if (playback.Kind == MediaLibraryPlaybackKind.Video)
                     {

@@ -272,7 +272,6 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
                 return;
             }
 
-            _lastQueuedPreviewWindow = signature;
             var liveItemIds = window
                 .Select(item => item.Id)
                 .ToHashSet(StringComparer.Ordinal);
@@ -294,6 +293,9 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
                 }
             }
 
+            // Recorded only once the whole window is queued, so a window that failed or was
+            // cancelled part way queues again when it is requested again.
+            _lastQueuedPreviewWindow = signature;
             SchedulePreviewResultRefresh();
         }
         catch (IOException)
@@ -320,6 +322,7 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
                 if (ReferenceEquals(_previewWindowCts, windowCts))
                 {
                     _previewWindowCts = null;
+                    _pendingPreviewWindowRequest = null;
                 }
             }
 

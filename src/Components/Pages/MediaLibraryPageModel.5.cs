@@ -321,10 +321,12 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
 
         try
         {
-            // Takes the first drive whose root prefixes the path, compared case-insensitively. Any
+            // Takes the drive with the longest root that prefixes the path, compared
+            // case-insensitively, so a mounted volume wins over the root drive above it. Any
             // failure while listing or reading drives is reported as not removable.
             var drive = DriveInfo.GetDrives()
-                .FirstOrDefault(candidate => path.StartsWith(candidate.RootDirectory.FullName, StringComparison.OrdinalIgnoreCase));
+                .Where(candidate => path.StartsWith(candidate.RootDirectory.FullName, StringComparison.OrdinalIgnoreCase))
+                .MaxBy(candidate => candidate.RootDirectory.FullName.Length);
             return drive?.DriveType == DriveType.Removable;
         }
         catch

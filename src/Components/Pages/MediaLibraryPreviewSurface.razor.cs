@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using BrinoRex.Blazor.Components;
@@ -244,23 +246,33 @@ public class MediaLibraryPreviewSurface : SxComponentBase
         }
     }
 
+    private static readonly string[] SafeSvgElements =
+        ["svg", "g", "rect", "circle", "ellipse", "line", "polyline", "polygon", "path", "text", "tspan"];
+
     private static bool IsSafeInlineSvg(string svg)
     {
         if (string.IsNullOrWhiteSpace(svg) || svg.IndexOf("<svg", StringComparison.OrdinalIgnoreCase) < 0)
             return false;
 
-        string[] unsafePatterns =
-        [
-            "<script",
-            "<foreignObject",
-            " onload=",
-            " onclick=",
-            " onerror=",
-            " href=",
-            " xlink:href="
-        ];
-
-        return !unsafePatterns.Any(pattern => svg.Contains(pattern, StringComparison.OrdinalIgnoreCase));
+        // The markup is parsed rather than searched, so no spelling or separator slips past: only
+        // drawing elements and plain text, with no event handler or link attribute, are injected.
+        try
+        {
+            return XDocument.Parse(svg).DescendantNodes().All(node => node switch
+            {
+                XElement element => SafeSvgElements.Contains(element.Name.LocalName) &&
+                                    element.Attributes().All(attribute =>
+                                        !attribute.Name.LocalName.StartsWith("on", StringComparison.OrdinalIgnoreCase) &&
+                                        !attribute.Name.LocalName.Equals("href", StringComparison.OrdinalIgnoreCase)),
+                XCData => false,
+                XText => true,
+                _ => false
+            });
+        }
+        catch (XmlException)
+        {
+            return false;
+        }
     }
 
     /// <inheritdoc />
