@@ -7,59 +7,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 
 namespace BrinoRex.Modules.MediaLibrary.Components.Pages;
 
-public sealed partial class MediaLibraryPageModel : Blazor.Presentation.SxPageModel
-{
-    public sealed partial record SourceTreeNode
-    {
-        /// <summary>
-        /// These two instances are fixed markers that carry no source or filter. The actions
-        /// component finds the "all media" entry by its IsAllMedia flag, not by reference, so an
-        /// equal node created elsewhere is handled the same way.
-        /// </summary>
-        public static SourceTreeNode All { get; } = new(null, null, IsAllMedia: true);
-        public static SourceTreeNode AllSources { get; } = new(null, null, IsAllMedia: false, IsAllSources: true);
-    }
-}
-
-public sealed class MediaLibraryViewModeController
-{
-    public MediaLibraryViewMode ViewMode { get; private set; }
-
-    public event Action? Changed;
-
-    /// <summary>
-    /// Returns false and raises no event when the requested mode is already active, so subscribers
-    /// are never told of a change that did not happen. With notify set to false the mode is still
-    /// stored and true is returned, but Changed is not raised; the caller then has to refresh any
-    /// dependents itself.
-    /// </summary>
-    public bool SetViewMode(MediaLibraryViewMode viewMode, bool notify = true)
-    {
-        if (ViewMode == viewMode)
-        {
-            return false;
-        }
-
-        ViewMode = viewMode;
-        if (notify)
-        {
-            Changed?.Invoke();
-        }
-
-        return true;
-    }
-}
-
-/// <summary>
-/// StartIndex and Count describe the slice of items currently on screen. PreviewSize is kept with
-/// them because the number of items that fit depends on the preview size, so a range is only
-/// comparable with another of the same size.
-/// </summary>
-public readonly record struct MediaLibraryVisibleRange(
-    int StartIndex,
-    int Count,
-    MediaLibraryPreviewSize PreviewSize);
-
 public class MediaLibraryFilterTreeActions : SxComponentBase
 {
     [Parameter, EditorRequired]

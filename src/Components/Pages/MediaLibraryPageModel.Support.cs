@@ -195,6 +195,17 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
             => new(null, null, false, false, null, filterId);
     }
 
+    public sealed partial record SourceTreeNode
+    {
+        /// <summary>
+        /// These two instances are fixed markers that carry no source or filter. The actions
+        /// component finds the "all media" entry by its IsAllMedia flag, not by reference, so an
+        /// equal node created elsewhere is handled the same way.
+        /// </summary>
+        public static SourceTreeNode All { get; } = new(null, null, IsAllMedia: true);
+        public static SourceTreeNode AllSources { get; } = new(null, null, IsAllMedia: false, IsAllSources: true);
+    }
+
     private bool MatchesSearch(MediaLibraryItem item)
     {
         var needle = _searchText;
