@@ -31,10 +31,10 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "media-library-player");
             builder.AddAttribute(2, "data-media-library-player", "true");
-            // The casts to object select the object overload, so these attributes render the enum
-            // value as text.
-            builder.AddAttribute(3, "data-media-library-playback-origin", (object)playback.Origin);
-            builder.AddAttribute(4, "data-media-library-playback-kind", (object)playback.Kind);
+            // The enum values go through the object overload, so these attributes render them as
+            // text.
+            builder.AddAttribute(3, "data-media-library-playback-origin", playback.Origin);
+            builder.AddAttribute(4, "data-media-library-playback-kind", playback.Kind);
             // Every element repeats this valueless attribute. Styles keyed to it only match
             // elements that carry it, so add it to any new element here too.
             builder.AddAttribute(5, "brinorex-media-library");

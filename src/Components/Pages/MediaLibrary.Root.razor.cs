@@ -27,131 +27,126 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             // output. The gaps between them, such as 24 to 42, are taken by the child fragments
             // rendered inside.
             __builder2.OpenComponent<SxNavBarSlot>(24);
-            __builder2.AddComponentParameter(25, "Zone", (object)(NavBarSlotZone)RuntimeHelpers.TypeCheck<NavBarSlotZone?>(NavBarSlotZone.Center));
+            __builder2.AddComponentParameter(25, "Zone", RuntimeHelpers.TypeCheck<NavBarSlotZone?>(NavBarSlotZone.Center));
             // The fixed content key identifies this page's contribution to the center slot of the
             // nav bar.
-            __builder2.AddComponentParameter(26, "ContentKey", (object)RuntimeHelpers.TypeCheck<object>((object)"media-library-search"));
+            __builder2.AddComponentParameter(26, "ContentKey", RuntimeHelpers.TypeCheck<object>("media-library-search"));
             __builder2.AddAttribute(27, "ChildContent",
-                (MulticastDelegate)new RenderFragment(this.RenderNavBarSearch));
+                new RenderFragment(this.RenderNavBarSearch));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(42, "\n        ");
             __builder2.OpenComponent<SxShellViewport>(43);
-            __builder2.AddComponentParameter(44, "MaxWidth", (object)"none");
-            __builder2.AddComponentParameter(45, "Class", (object)"media-library-shell-viewport");
+            __builder2.AddComponentParameter(44, "MaxWidth", "none");
+            __builder2.AddComponentParameter(45, "Class", "media-library-shell-viewport");
             __builder2.AddAttribute(46, "ChildContent",
-                (MulticastDelegate)new RenderFragment(l.ast));
+                new RenderFragment(l.ast));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(477, "\n\n        ");
             __builder2.OpenComponent<SxDialog>(478);
-            __builder2.AddComponentParameter(479, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsAddSourceOpen));
+            __builder2.AddComponentParameter(479, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsAddSourceOpen));
             // Only a close request is forwarded to the model. An open=true notification is
             // ignored, because opening is driven by the model's own flag.
-            __builder2.AddComponentParameter(480, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf, new Action<bool>((bool open) =>
+            __builder2.AddComponentParameter(480, "OpenChanged", EventCallback.Factory.Create<bool>(apf, new Action<bool>((bool open) =>
             {
                 if (!open)
                 {
                     model.CloseAddSourceEditor();
                 }
-                return;
             })));
-            __builder2.AddComponentParameter(481, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>(model.SourceEditorTitle));
+            __builder2.AddComponentParameter(481, "Title", RuntimeHelpers.TypeCheck<string>(model.SourceEditorTitle));
             // The width is capped at 42rem but never exceeds the viewport minus the spacing
             // margin. For example, with a 16px root size and a 500px-wide screen, the viewport
             // term wins.
-            __builder2.AddComponentParameter(482, "Width", (object)"min(42rem, calc(100vw - var(--sx-spacing-xl)))");
+            __builder2.AddComponentParameter(482, "Width", "min(42rem, calc(100vw - var(--sx-spacing-xl)))");
             __builder2.AddAttribute(483, "ChildContent",
-                (MulticastDelegate)new RenderFragment(arg));
+                new RenderFragment(arg));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(647, "\n\n        ");
             __builder2.OpenComponent<SxDialog>(648);
-            __builder2.AddComponentParameter(649, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsFilterEditorOpen));
-            __builder2.AddComponentParameter(650, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf, new Action<bool>((bool open) =>
+            __builder2.AddComponentParameter(649, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsFilterEditorOpen));
+            __builder2.AddComponentParameter(650, "OpenChanged", EventCallback.Factory.Create<bool>(apf, new Action<bool>((bool open) =>
             {
                 if (!open)
                 {
                     model.CloseFilterEditor();
                 }
-                return;
             })));
-            __builder2.AddComponentParameter(651, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>(model.FilterEditorTitle));
-            __builder2.AddComponentParameter(652, "Width", (object)"min(36rem, calc(100vw - var(--sx-spacing-xl)))");
+            __builder2.AddComponentParameter(651, "Title", RuntimeHelpers.TypeCheck<string>(model.FilterEditorTitle));
+            __builder2.AddComponentParameter(652, "Width", "min(36rem, calc(100vw - var(--sx-spacing-xl)))");
             __builder2.AddAttribute(653, "ChildContent",
-                (MulticastDelegate)new RenderFragment(arr));
+                new RenderFragment(arr));
             __builder2.CloseComponent();
             l.sourceSummary = model.SourcePropertiesSummary;
             // This dialog exists only while a summary is present. When the summary becomes null,
             // the whole component is removed rather than closed, and its state is discarded.
-            if ((object)l.sourceSummary != null)
+            if (l.sourceSummary != null)
             {
                 __builder2.OpenComponent<SxDialog>(715);
-                __builder2.AddComponentParameter(716, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsSourcePropertiesOpen));
-                __builder2.AddComponentParameter(717, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf, new Action<bool>((bool open) =>
+                __builder2.AddComponentParameter(716, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsSourcePropertiesOpen));
+                __builder2.AddComponentParameter(717, "OpenChanged", EventCallback.Factory.Create<bool>(apf, new Action<bool>((bool open) =>
                 {
                     if (!open)
                     {
                         model.CloseSourceProperties();
                     }
-                    return;
                 })));
-                __builder2.AddComponentParameter(718, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>((string)apf.L["MediaLibrary.Source.Properties"]));
-                __builder2.AddComponentParameter(719, "Width", (object)"min(40rem, calc(100vw - var(--sx-spacing-xl)))");
+                __builder2.AddComponentParameter(718, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Source.Properties"]));
+                __builder2.AddComponentParameter(719, "Width", "min(40rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(720, "ChildContent",
-                    (MulticastDelegate)new RenderFragment(l.asu));
+                    new RenderFragment(l.asu));
                 __builder2.CloseComponent();
             }
             l.removeSummary = model.RemoveSourceConfirmSummary;
             // The same rule applies here: without a pending remove summary, there is no confirm
             // dialog in the tree.
-            if ((object)l.removeSummary != null)
+            if (l.removeSummary != null)
             {
                 __builder2.OpenComponent<SxDialog>(939);
-                __builder2.AddComponentParameter(940, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsRemoveSourceConfirmOpen));
-                __builder2.AddComponentParameter(941, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf, new Action<bool>((bool open) =>
+                __builder2.AddComponentParameter(940, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsRemoveSourceConfirmOpen));
+                __builder2.AddComponentParameter(941, "OpenChanged", EventCallback.Factory.Create<bool>(apf, new Action<bool>((bool open) =>
                 {
                     if (!open)
                     {
                         model.CancelRemoveSource();
                     }
-                    return;
                 })));
-                __builder2.AddComponentParameter(942, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>((string)apf.L["MediaLibrary.Source.RemoveConfirm.Title"]));
-                __builder2.AddComponentParameter(943, "Width", (object)"min(34rem, calc(100vw - var(--sx-spacing-xl)))");
+                __builder2.AddComponentParameter(942, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Source.RemoveConfirm.Title"]));
+                __builder2.AddComponentParameter(943, "Width", "min(34rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(944, "ChildContent",
-                    (MulticastDelegate)new RenderFragment(l.asz));
+                    new RenderFragment(l.asz));
                 __builder2.CloseComponent();
             }
             // Unlike the single-source confirm, the remove-all dialog stays in the tree at all
             // times and is shown or hidden only through its Open flag.
             __builder2.OpenComponent<SxDialog>(974);
-            __builder2.AddComponentParameter(975, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsRemoveAllSourcesConfirmOpen));
-            __builder2.AddComponentParameter(976, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf, new Action<bool>((bool open) =>
+            __builder2.AddComponentParameter(975, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsRemoveAllSourcesConfirmOpen));
+            __builder2.AddComponentParameter(976, "OpenChanged", EventCallback.Factory.Create<bool>(apf, new Action<bool>((bool open) =>
             {
                 if (!open)
                 {
                     model.CancelRemoveAllSources();
                 }
-                return;
             })));
-            __builder2.AddComponentParameter(977, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>((string)apf.L["MediaLibrary.Source.RemoveAllConfirm.Title"]));
-            __builder2.AddComponentParameter(978, "Width", (object)"min(34rem, calc(100vw - var(--sx-spacing-xl)))");
+            __builder2.AddComponentParameter(977, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Source.RemoveAllConfirm.Title"]));
+            __builder2.AddComponentParameter(978, "Width", "min(34rem, calc(100vw - var(--sx-spacing-xl)))");
             __builder2.AddAttribute(979, "ChildContent",
-                (MulticastDelegate)new RenderFragment((RenderTreeBuilder __builder3) =>
+                new RenderFragment((RenderTreeBuilder __builder3) =>
                 {
                     __builder3.OpenElement(980, "div");
                     __builder3.AddAttribute(981, "class", "media-library-confirm");
                     __builder3.AddAttribute(982, "brinorex-media-library");
                     __builder3.OpenComponent<SxTypography>(983);
-                    __builder3.AddComponentParameter(984, "Variant", (object)(TypographyVariant)RuntimeHelpers.TypeCheck<TypographyVariant>(TypographyVariant.H6));
+                    __builder3.AddComponentParameter(984, "Variant", RuntimeHelpers.TypeCheck<TypographyVariant>(TypographyVariant.H6));
                     // The fragment is created on first use and cached in the field, so later
                     // renders reuse the same delegate instead of allocating a new one.
-                    __builder3.AddAttribute(985, "ChildContent", (MulticastDelegate)(aqk ?? (aqk = new RenderFragment(asa))));
+                    __builder3.AddAttribute(985, "ChildContent", aqk ??= new RenderFragment(asa));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(987, "\n                ");
                     __builder3.OpenComponent<SxTypography>(988);
-                    __builder3.AddComponentParameter(989, "Variant", (object)(TypographyVariant)RuntimeHelpers.TypeCheck<TypographyVariant>(TypographyVariant.Body1));
-                    __builder3.AddComponentParameter(990, "Class", (object)"media-library-muted");
+                    __builder3.AddComponentParameter(989, "Variant", RuntimeHelpers.TypeCheck<TypographyVariant>(TypographyVariant.Body1));
+                    __builder3.AddComponentParameter(990, "Class", "media-library-muted");
                     __builder3.AddAttribute(991, "ChildContent",
-                        (MulticastDelegate)new RenderFragment((RenderTreeBuilder __builder4) =>
+                        new RenderFragment((RenderTreeBuilder __builder4) =>
                         {
                             __builder4.AddContent(992, apf.L["MediaLibrary.Source.RemoveReferenceHint"]);
                         }));
@@ -161,25 +156,25 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                     __builder3.AddAttribute(995, "class", "media-library-dialog-actions");
                     __builder3.AddAttribute(996, "brinorex-media-library");
                     __builder3.OpenComponent<SxButton>(997);
-                    __builder3.AddComponentParameter(998, "Appearance", (object)(ButtonAppearance)RuntimeHelpers.TypeCheck<ButtonAppearance>(ButtonAppearance.Secondary));
+                    __builder3.AddComponentParameter(998, "Appearance", RuntimeHelpers.TypeCheck<ButtonAppearance>(ButtonAppearance.Secondary));
                     // Both the Cancel button and closing the dialog call CancelRemoveAllSources,
                     // so the two paths leave the model in the same state.
-                    __builder3.AddComponentParameter(999, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>((object)apf, new Action(model.CancelRemoveAllSources)));
+                    __builder3.AddComponentParameter(999, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(apf, new Action(model.CancelRemoveAllSources)));
                     __builder3.AddAttribute(1000, "ChildContent",
-                        (MulticastDelegate)new RenderFragment((RenderTreeBuilder __builder4) =>
+                        new RenderFragment((RenderTreeBuilder __builder4) =>
                         {
                             __builder4.AddContent(1001, apf.L["MediaLibrary.Source.KeepReferences"]);
                         }));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(1002, "\n                    ");
                     __builder3.OpenComponent<SxButton>(1003);
-                    __builder3.AddComponentParameter(1004, "Appearance", (object)(ButtonAppearance)RuntimeHelpers.TypeCheck<ButtonAppearance>(ButtonAppearance.Primary));
-                    __builder3.AddComponentParameter(1005, "IconStart", (object)"trash");
+                    __builder3.AddComponentParameter(1004, "Appearance", RuntimeHelpers.TypeCheck<ButtonAppearance>(ButtonAppearance.Primary));
+                    __builder3.AddComponentParameter(1005, "IconStart", "trash");
                     // Because the handler returns a Task, the event callback awaits the removal
                     // before the component re-renders.
-                    __builder3.AddComponentParameter(1006, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>((object)apf, new Func<Task>(model.ConfirmRemoveAllSourcesAsync)));
+                    __builder3.AddComponentParameter(1006, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(apf, new Func<Task>(model.ConfirmRemoveAllSourcesAsync)));
                     __builder3.AddAttribute(1007, "ChildContent",
-                        (MulticastDelegate)new RenderFragment((RenderTreeBuilder __builder4) =>
+                        new RenderFragment((RenderTreeBuilder __builder4) =>
                         {
                             __builder4.AddContent(1008, apf.L["MediaLibrary.Source.ConfirmRemoveAllReferences"]);
                         }));
@@ -191,35 +186,34 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             // The item properties dialog renders only when an item is selected. The info value is
             // read alongside it and may be null on its own.
             l.item = model.ItemPropertiesItem;
-            if ((object)l.item != null)
+            if (l.item != null)
             {
                 MediaLibrary.em s = new MediaLibrary.em();
                 s.atk = l;
                 s.info = model.ItemPropertiesInfo;
                 __builder2.OpenComponent<SxDialog>(1009);
-                __builder2.AddComponentParameter(1010, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsItemPropertiesOpen));
-                __builder2.AddComponentParameter(1011, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf,
+                __builder2.AddComponentParameter(1010, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsItemPropertiesOpen));
+                __builder2.AddComponentParameter(1011, "OpenChanged", EventCallback.Factory.Create<bool>(apf,
                     new Action<bool>((bool open) =>
                     {
                         if (!open)
                         {
                             model.CloseItemProperties();
                         }
-                        return;
                     })));
-                __builder2.AddComponentParameter(1012, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>((string)apf.L["MediaLibrary.Item.Properties"]));
-                __builder2.AddComponentParameter(1013, "Width", (object)"min(42rem, calc(100vw - var(--sx-spacing-xl)))");
+                __builder2.AddComponentParameter(1012, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Item.Properties"]));
+                __builder2.AddComponentParameter(1013, "Width", "min(42rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(1014, "ChildContent",
-                    (MulticastDelegate)new RenderFragment(s.atl));
+                    new RenderFragment(s.atl));
                 __builder2.CloseComponent();
             }
             l.playerItem = model.ItemPlayerItem;
-            if ((object)l.playerItem != null)
+            if (l.playerItem != null)
             {
                 l.playback = model.ItemPlayback;
                 // The player dialog needs both an item and a playback result. While playback is
                 // still null, the dialog is left out of the tree entirely, so it cannot open.
-                if ((object)l.playback != null)
+                if (l.playback != null)
                 {
                     MediaLibrary.en x = new MediaLibrary.en();
                     x.atm = l;
@@ -233,29 +227,28 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                     x.playbackPreview = MediaLibrary.CreatePlaybackPreview(x.atm.playerItem, x.atm.playback);
                     x.playerInfo = model.ItemPlayerInfo;
                     __builder2.OpenComponent<SxDialog>(1277);
-                    __builder2.AddComponentParameter(1278, "Open", (object)(bool)RuntimeHelpers.TypeCheck<bool?>((bool?)model.IsItemPlayerOpen));
-                    __builder2.AddComponentParameter(1279, "OpenChanged", (object)EventCallback.Factory.Create<bool>((object)apf,
+                    __builder2.AddComponentParameter(1278, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsItemPlayerOpen));
+                    __builder2.AddComponentParameter(1279, "OpenChanged", EventCallback.Factory.Create<bool>(apf,
                         new Action<bool>((bool open) =>
                         {
                             if (!open)
                             {
                                 model.CloseItemPlayer();
                             }
-                            return;
                         })));
                     // The player title comes from the item's Name, so the dialog header changes
                     // whenever a different item is played.
-                    __builder2.AddComponentParameter(1280, "Title", (object)(string)RuntimeHelpers.TypeCheck<string>((string)x.atm.playerItem.Name));
-                    __builder2.AddComponentParameter(1281, "Width", (object)"min(96rem, calc(100vw - var(--sx-spacing-xl)))");
+                    __builder2.AddComponentParameter(1280, "Title", RuntimeHelpers.TypeCheck<string>(x.atm.playerItem.Name));
+                    __builder2.AddComponentParameter(1281, "Width", "min(96rem, calc(100vw - var(--sx-spacing-xl)))");
                     // The height is bounded the same way as the width, keeping the resizable
                     // player inside the viewport on short screens.
-                    __builder2.AddComponentParameter(1282, "Height", (object)"min(72rem, calc(100vh - var(--sx-spacing-xl)))");
-                    __builder2.AddComponentParameter(1283, "Resizable", (object)(bool)RuntimeHelpers.TypeCheck<bool>((bool)true));
+                    __builder2.AddComponentParameter(1282, "Height", "min(72rem, calc(100vh - var(--sx-spacing-xl)))");
+                    __builder2.AddComponentParameter(1283, "Resizable", RuntimeHelpers.TypeCheck<bool>(true));
                     // FillBody and Resizable together let the player content stretch to the dialog
                     // size as the user resizes it.
-                    __builder2.AddComponentParameter(1284, "FillBody", (object)(bool)RuntimeHelpers.TypeCheck<bool>((bool)true));
+                    __builder2.AddComponentParameter(1284, "FillBody", RuntimeHelpers.TypeCheck<bool>(true));
                     __builder2.AddAttribute(1285, "ChildContent",
-                        (MulticastDelegate)new RenderFragment(x.atn));
+                        new RenderFragment(x.atn));
                     __builder2.CloseComponent();
                 }
             }
@@ -270,20 +263,20 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder3.AddAttribute(29, "class", "media-library-navbar-tools");
             __builder3.AddAttribute(30, "brinorex-media-library");
             __builder3.OpenComponent<SxInput>(31);
-            __builder3.AddComponentParameter(32, "Value", (object)(string)RuntimeHelpers.TypeCheck<string>((string)model.SearchText));
-            __builder3.AddComponentParameter(33, "ValueChanged", (object)EventCallback.Factory.Create<string>((object)apf, new Action<string>(model.SetSearchText)));
-            __builder3.AddComponentParameter(34, "Type", (object)(TextFieldType)RuntimeHelpers.TypeCheck<TextFieldType>(TextFieldType.Search));
-            __builder3.AddComponentParameter(35, "Placeholder", (object)(string)RuntimeHelpers.TypeCheck<string>((string)apf.L["MediaLibrary.SearchPlaceholder"]));
-            __builder3.AddComponentParameter(36, "AriaLabel", (object)(string)RuntimeHelpers.TypeCheck<string>((string)apf.L["MediaLibrary.Search"]));
-            __builder3.AddComponentParameter(37, "Compact", (object)(bool)RuntimeHelpers.TypeCheck<bool>((bool)true));
+            __builder3.AddComponentParameter(32, "Value", RuntimeHelpers.TypeCheck<string>(model.SearchText));
+            __builder3.AddComponentParameter(33, "ValueChanged", EventCallback.Factory.Create<string>(apf, new Action<string>(model.SetSearchText)));
+            __builder3.AddComponentParameter(34, "Type", RuntimeHelpers.TypeCheck<TextFieldType>(TextFieldType.Search));
+            __builder3.AddComponentParameter(35, "Placeholder", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.SearchPlaceholder"]));
+            __builder3.AddComponentParameter(36, "AriaLabel", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Search"]));
+            __builder3.AddComponentParameter(37, "Compact", RuntimeHelpers.TypeCheck<bool>(true));
             // Immediate mode sends every keystroke to SetSearchText rather than waiting for blur,
             // so the model receives each intermediate value.
-            __builder3.AddComponentParameter(38, "Immediate", (object)(bool)RuntimeHelpers.TypeCheck<bool>((bool)true));
+            __builder3.AddComponentParameter(38, "Immediate", RuntimeHelpers.TypeCheck<bool>(true));
             // The clear button sets the value through the same ValueChanged path, so an empty
             // search goes through SetSearchText like any other input.
-            __builder3.AddComponentParameter(39, "Clearable", (object)(bool)RuntimeHelpers.TypeCheck<bool>((bool)true));
-            __builder3.AddComponentParameter(40, "AiAssistEnabled", (object)(bool)RuntimeHelpers.TypeCheck<bool>((bool)false));
-            __builder3.AddComponentParameter(41, "Class", (object)"media-library-navbar-search");
+            __builder3.AddComponentParameter(39, "Clearable", RuntimeHelpers.TypeCheck<bool>(true));
+            __builder3.AddComponentParameter(40, "AiAssistEnabled", RuntimeHelpers.TypeCheck<bool>(false));
+            __builder3.AddComponentParameter(41, "Class", "media-library-navbar-search");
             __builder3.CloseComponent();
             __builder3.CloseElement();
         }
