@@ -228,21 +228,6 @@ public MediaLibraryItem item;
 public MediaLibraryPlaybackDescriptor playback;
 public MediaLibraryItem playerItem;
 public MediaLibrary.ek ase;
-public RenderFragment asf;
-public RenderFragment asg;
-public Action ash;
-public Action asi;
-public RenderFragment asj;
-public RenderFragment ask;
-public RenderFragment asl;
-public Func<global::System.Threading.Tasks.Task> asm;
-public Func<global::System.Threading.Tasks.Task> asn;
-public Func<global::System.Threading.Tasks.Task> aso;
-public RenderFragment asp;
-public RenderFragment asq;
-public RenderFragment asr;
-public RenderFragment ass;
-public el() {}
 /// <summary>
 /// Renders the page root and the dock layout. Workspace and child content come from fragments
 /// cached on ase.

@@ -15,14 +15,14 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
     {
         internal void aqm(RenderTreeBuilder __builder2)
         {
-            MediaLibrary.el l = new MediaLibrary.el();
-            l.ase = this;
+            MediaLibrary.el renderScope = new MediaLibrary.el();
+            renderScope.ase = this;
             // The view mode is synchronized before anything reads model state, so the snapshot
             // taken next and every fragment below see the mode already applied.
             apf.SynchronizeMediaLibraryViewMode(model);
             // The preview queue is read once per render and held, so every nested fragment in this
             // pass works from the same snapshot even if the model changes mid-render.
-            l.previewQueueSnapshot = model.PreviewQueueSnapshot;
+            renderScope.previewQueueSnapshot = model.PreviewQueueSnapshot;
             // Sequence numbers must stay constant for each call site so the renderer can diff the
             // output. The gaps between them, such as 24 to 42, are taken by the child fragments
             // rendered inside.
@@ -39,7 +39,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder2.AddComponentParameter(44, "MaxWidth", "none");
             __builder2.AddComponentParameter(45, "Class", "media-library-shell-viewport");
             __builder2.AddAttribute(46, "ChildContent",
-                new RenderFragment(l.ast));
+                new RenderFragment(renderScope.ast));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(477, "\n\n        ");
             __builder2.OpenComponent<SxDialog>(478);
@@ -76,10 +76,10 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder2.AddAttribute(653, "ChildContent",
                 new RenderFragment(arr));
             __builder2.CloseComponent();
-            l.sourceSummary = model.SourcePropertiesSummary;
+            renderScope.sourceSummary = model.SourcePropertiesSummary;
             // This dialog exists only while a summary is present. When the summary becomes null,
             // the whole component is removed rather than closed, and its state is discarded.
-            if (l.sourceSummary != null)
+            if (renderScope.sourceSummary != null)
             {
                 __builder2.OpenComponent<SxDialog>(715);
                 __builder2.AddComponentParameter(716, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsSourcePropertiesOpen));
@@ -93,13 +93,13 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                 __builder2.AddComponentParameter(718, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Source.Properties"]));
                 __builder2.AddComponentParameter(719, "Width", "min(40rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(720, "ChildContent",
-                    new RenderFragment(l.asu));
+                    new RenderFragment(renderScope.asu));
                 __builder2.CloseComponent();
             }
-            l.removeSummary = model.RemoveSourceConfirmSummary;
+            renderScope.removeSummary = model.RemoveSourceConfirmSummary;
             // The same rule applies here: without a pending remove summary, there is no confirm
             // dialog in the tree.
-            if (l.removeSummary != null)
+            if (renderScope.removeSummary != null)
             {
                 __builder2.OpenComponent<SxDialog>(939);
                 __builder2.AddComponentParameter(940, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsRemoveSourceConfirmOpen));
@@ -113,7 +113,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                 __builder2.AddComponentParameter(942, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Source.RemoveConfirm.Title"]));
                 __builder2.AddComponentParameter(943, "Width", "min(34rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(944, "ChildContent",
-                    new RenderFragment(l.asz));
+                    new RenderFragment(renderScope.asz));
                 __builder2.CloseComponent();
             }
             // Unlike the single-source confirm, the remove-all dialog stays in the tree at all
@@ -185,12 +185,12 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder2.CloseComponent();
             // The item properties dialog renders only when an item is selected. The info value is
             // read alongside it and may be null on its own.
-            l.item = model.ItemPropertiesItem;
-            if (l.item != null)
+            renderScope.item = model.ItemPropertiesItem;
+            if (renderScope.item != null)
             {
-                MediaLibrary.em s = new MediaLibrary.em();
-                s.atk = l;
-                s.info = model.ItemPropertiesInfo;
+                MediaLibrary.em propertiesScope = new MediaLibrary.em();
+                propertiesScope.atk = renderScope;
+                propertiesScope.info = model.ItemPropertiesInfo;
                 __builder2.OpenComponent<SxDialog>(1009);
                 __builder2.AddComponentParameter(1010, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsItemPropertiesOpen));
                 __builder2.AddComponentParameter(1011, "OpenChanged", EventCallback.Factory.Create<bool>(apf,
@@ -204,28 +204,28 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                 __builder2.AddComponentParameter(1012, "Title", RuntimeHelpers.TypeCheck<string>(apf.L["MediaLibrary.Item.Properties"]));
                 __builder2.AddComponentParameter(1013, "Width", "min(42rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(1014, "ChildContent",
-                    new RenderFragment(s.atl));
+                    new RenderFragment(propertiesScope.atl));
                 __builder2.CloseComponent();
             }
-            l.playerItem = model.ItemPlayerItem;
-            if (l.playerItem != null)
+            renderScope.playerItem = model.ItemPlayerItem;
+            if (renderScope.playerItem != null)
             {
-                l.playback = model.ItemPlayback;
+                renderScope.playback = model.ItemPlayback;
                 // The player dialog needs both an item and a playback result. While playback is
                 // still null, the dialog is left out of the tree entirely, so it cannot open.
-                if (l.playback != null)
+                if (renderScope.playback != null)
                 {
-                    MediaLibrary.en x = new MediaLibrary.en();
-                    x.atm = l;
+                    MediaLibrary.en playerScope = new MediaLibrary.en();
+                    playerScope.atm = renderScope;
                     // Playback source falls back in order: the URI resolved from the playback
                     // result, then the item's web content URI, then its raw content URI. The
                     // result is null only when all three are null.
-                    x.uri = apf.ResolvePlaybackUri(x.atm.playback) ?? model.GetItemContentWebUri(x.atm.playerItem) ?? model.GetItemContentUri(x.atm.playerItem);
+                    playerScope.uri = apf.ResolvePlaybackUri(playerScope.atm.playback) ?? model.GetItemContentWebUri(playerScope.atm.playerItem) ?? model.GetItemContentUri(playerScope.atm.playerItem);
                     // The medium preview is tried first for a sharper poster, and the small one is
                     // the fallback. The poster may still be null if neither resolves.
-                    x.playerPosterUri = apf.ResolvePreviewUri(model.GetPreviewResult(x.atm.playerItem, MediaLibraryPreviewSize.Medium)) ?? apf.ResolvePreviewUri(model.GetPreviewResult(x.atm.playerItem, MediaLibraryPreviewSize.Small));
-                    x.playbackPreview = MediaLibrary.CreatePlaybackPreview(x.atm.playerItem, x.atm.playback);
-                    x.playerInfo = model.ItemPlayerInfo;
+                    playerScope.playerPosterUri = apf.ResolvePreviewUri(model.GetPreviewResult(playerScope.atm.playerItem, MediaLibraryPreviewSize.Medium)) ?? apf.ResolvePreviewUri(model.GetPreviewResult(playerScope.atm.playerItem, MediaLibraryPreviewSize.Small));
+                    playerScope.playbackPreview = MediaLibrary.CreatePlaybackPreview(playerScope.atm.playerItem, playerScope.atm.playback);
+                    playerScope.playerInfo = model.ItemPlayerInfo;
                     __builder2.OpenComponent<SxDialog>(1277);
                     __builder2.AddComponentParameter(1278, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsItemPlayerOpen));
                     __builder2.AddComponentParameter(1279, "OpenChanged", EventCallback.Factory.Create<bool>(apf,
@@ -238,7 +238,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                         })));
                     // The player title comes from the item's Name, so the dialog header changes
                     // whenever a different item is played.
-                    __builder2.AddComponentParameter(1280, "Title", RuntimeHelpers.TypeCheck<string>(x.atm.playerItem.Name));
+                    __builder2.AddComponentParameter(1280, "Title", RuntimeHelpers.TypeCheck<string>(playerScope.atm.playerItem.Name));
                     __builder2.AddComponentParameter(1281, "Width", "min(96rem, calc(100vw - var(--sx-spacing-xl)))");
                     // The height is bounded the same way as the width, keeping the resizable
                     // player inside the viewport on short screens.
@@ -248,7 +248,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                     // size as the user resizes it.
                     __builder2.AddComponentParameter(1284, "FillBody", RuntimeHelpers.TypeCheck<bool>(true));
                     __builder2.AddAttribute(1285, "ChildContent",
-                        new RenderFragment(x.atn));
+                        new RenderFragment(playerScope.atn));
                     __builder2.CloseComponent();
                 }
             }
