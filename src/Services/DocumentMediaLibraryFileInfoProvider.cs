@@ -133,6 +133,6 @@ public sealed class DocumentMediaLibraryFileInfoProvider()
     /// case-insensitively, so copied fixture files still count.
     /// </summary>
     private static bool IsGeneratedFixtureItem(MediaLibraryItem item)
-        => string.Equals(item.SourceId, "brinorex-media-library-generated-files", StringComparison.Ordinal)
-            || (!string.IsNullOrWhiteSpace(item.FullPath) && item.FullPath.Contains("brinorex-media-library-generated-files", StringComparison.OrdinalIgnoreCase));
+        => string.Equals(item.SourceId, MediaLibrarySource.GeneratedFilesSourceId, StringComparison.Ordinal)
+            || (!string.IsNullOrWhiteSpace(item.FullPath) && item.FullPath.Contains(MediaLibrarySource.GeneratedFilesSourceId, StringComparison.OrdinalIgnoreCase));
 }

@@ -1372,7 +1372,7 @@ public sealed class MediaLibraryService : IMediaLibraryService
 		// are dropped instead.
 		if (source.IsFixture && IsCurrentDemoSourceIdentity(source) && !IsLegacySampleSourceIdentity(source) && !IsLegacySampleDisplayName(source.Name))
 		{
-			return MediaLibrarySource.CreateDemo("Media fixture catalog") with
+			return MediaLibrarySource.CreateDemo(MediaLibrarySource.DemoDisplayName) with
 			{
 				Enabled = source.Enabled,
 				CreatedAtUtc = source.CreatedAtUtc
@@ -1383,23 +1383,23 @@ public sealed class MediaLibraryService : IMediaLibraryService
 		{
 			// The stored location is kept only when both keys already carry the current fixture
 			// key. Otherwise the path is re-resolved from options.
-			location = string.Equals(source.StableSourceKey, "brinorex-fixture-files:v3", StringComparison.OrdinalIgnoreCase) &&
-				string.Equals(source.NativeIdentifier, "brinorex-fixture-files:v3", StringComparison.OrdinalIgnoreCase)
+			location = string.Equals(source.StableSourceKey, MediaLibrarySource.GeneratedFilesStableSourceKey, StringComparison.OrdinalIgnoreCase) &&
+				string.Equals(source.NativeIdentifier, MediaLibrarySource.GeneratedFilesNativeIdentifier, StringComparison.OrdinalIgnoreCase)
 					? location
 					: MediaLibraryFixtureSourceFactory.ResolveRootPath(_options);
 			source = source with
 			{
-				Id = "brinorex-media-library-generated-files",
+				Id = MediaLibrarySource.GeneratedFilesSourceId,
 				Kind = MediaLibrarySourceKind.LocalFolder,
 				Location = location,
 				ProviderId = "local_fs",
 				ProviderAccessKey = null,
 				AccessToken = null,
-				StableSourceKey = "brinorex-fixture-files:v3",
+				StableSourceKey = MediaLibrarySource.GeneratedFilesStableSourceKey,
 				ProviderContainer = null,
 				ProviderAccount = null,
 				ProviderRootRelativePath = null,
-				NativeIdentifier = "brinorex-fixture-files:v3"
+				NativeIdentifier = MediaLibrarySource.GeneratedFilesNativeIdentifier
 			};
 		}
 
@@ -1553,22 +1553,22 @@ public sealed class MediaLibraryService : IMediaLibraryService
 	}
 
 	private static bool IsLegacySampleSourceIdentity(MediaLibrarySource source) =>
-		string.Equals(source.Id, "brinorex-media-library-sample", StringComparison.Ordinal) ||
-		string.Equals(source.StableSourceKey, "brinorex-demo:sample", StringComparison.OrdinalIgnoreCase) ||
-		string.Equals(source.Location, "brinorex://media-library/sample", StringComparison.OrdinalIgnoreCase);
+		string.Equals(source.Id, MediaLibrarySource.LegacySampleSourceId, StringComparison.Ordinal) ||
+		string.Equals(source.StableSourceKey, MediaLibrarySource.LegacySampleStableSourceKey, StringComparison.OrdinalIgnoreCase) ||
+		string.Equals(source.Location, MediaLibrarySource.LegacySampleLocation, StringComparison.OrdinalIgnoreCase);
 
 	private static bool IsCurrentDemoSourceIdentity(MediaLibrarySource source) =>
-		string.Equals(source.Id, "brinorex-media-library-fixture", StringComparison.Ordinal) ||
-		string.Equals(source.StableSourceKey, "brinorex-demo:fixture", StringComparison.OrdinalIgnoreCase) ||
-		string.Equals(source.Location, "brinorex://media-library/fixture", StringComparison.OrdinalIgnoreCase);
+		string.Equals(source.Id, MediaLibrarySource.DemoSourceId, StringComparison.Ordinal) ||
+		string.Equals(source.StableSourceKey, MediaLibrarySource.DemoStableSourceKey, StringComparison.OrdinalIgnoreCase) ||
+		string.Equals(source.Location, MediaLibrarySource.DemoLocation, StringComparison.OrdinalIgnoreCase);
 
 	private static bool IsGeneratedFixtureSourceIdentity(MediaLibrarySource source) =>
-		string.Equals(source.Id, "brinorex-media-library-generated-files", StringComparison.Ordinal) ||
-		string.Equals(source.StableSourceKey, "brinorex-fixture-files:v3", StringComparison.OrdinalIgnoreCase) ||
-		string.Equals(source.NativeIdentifier, "brinorex-fixture-files:v3", StringComparison.OrdinalIgnoreCase);
+		string.Equals(source.Id, MediaLibrarySource.GeneratedFilesSourceId, StringComparison.Ordinal) ||
+		string.Equals(source.StableSourceKey, MediaLibrarySource.GeneratedFilesStableSourceKey, StringComparison.OrdinalIgnoreCase) ||
+		string.Equals(source.NativeIdentifier, MediaLibrarySource.GeneratedFilesNativeIdentifier, StringComparison.OrdinalIgnoreCase);
 
 	private static bool IsLegacySampleDisplayName(string name) =>
-		string.Equals(name.Trim(), "Sample media catalog", StringComparison.OrdinalIgnoreCase);
+		string.Equals(name.Trim(), MediaLibrarySource.LegacySampleDisplayName, StringComparison.OrdinalIgnoreCase);
 
 	private static string? ResolveCloudRootRelativePath(MediaLibrarySource source)
 	{
@@ -1855,7 +1855,7 @@ public sealed class MediaLibraryService : IMediaLibraryService
 			MediaLibrarySourceKind.RemovableFolder => "Removable media",
 			MediaLibrarySourceKind.CloudDrive => "Cloud media",
 			MediaLibrarySourceKind.NetworkShare => "Network media",
-			MediaLibrarySourceKind.Demo => "Media fixture catalog",
+			MediaLibrarySourceKind.Demo => MediaLibrarySource.DemoDisplayName,
 			_ => "Local media"
 		};
 	}

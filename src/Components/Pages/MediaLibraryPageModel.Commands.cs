@@ -532,13 +532,13 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
         {
             // Demo overwrites location and identifiers every time, but fills in the name only when
             // it is blank.
-            NewSourceLocation = "brinorex://media-library/fixture";
-            NewSourceProviderId = "brinorex-demo";
-            NewSourceStableSourceKey = "brinorex-demo:fixture";
-            NewSourceNativeIdentifier = "brinorex-demo:fixture";
+            NewSourceLocation = MediaLibrarySource.DemoLocation;
+            NewSourceProviderId = MediaLibrarySource.DemoProviderId;
+            NewSourceStableSourceKey = MediaLibrarySource.DemoStableSourceKey;
+            NewSourceNativeIdentifier = MediaLibrarySource.DemoStableSourceKey;
             if (string.IsNullOrWhiteSpace(NewSourceName))
             {
-                NewSourceName = "Media fixture catalog";
+                NewSourceName = MediaLibrarySource.DemoDisplayName;
             }
         }
 
@@ -732,7 +732,7 @@ public sealed partial class MediaLibraryPageModel : SxPageModel
             }
 
             MediaLibrarySource fixtureSource = await _fixtureSourceFactory.CreateFixtureSourceAsync(new MediaLibraryFixtureSourceRequest(
-                string.IsNullOrWhiteSpace(NewSourceName) ? "Media fixture catalog" : NewSourceName,
+                string.IsNullOrWhiteSpace(NewSourceName) ? MediaLibrarySource.DemoDisplayName : NewSourceName,
                 NewSourceEnabled));
             await SaveOrAddSourceAsync(fixtureSource);
             return;
