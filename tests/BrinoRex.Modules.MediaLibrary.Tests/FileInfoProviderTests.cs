@@ -49,7 +49,7 @@ public class FileInfoProviderTests : IAsyncLifetime
         var cover = await Thumbnail(song);
         var playback = await _registry.GetPlaybackAsync(song);
 
-        Assert.Equal(("Song", "Artist"), (info.Metadata["Title"], info.Metadata["Artist"]));
+        Assert.Equal(("Song", "Artist", "Album"), (info.Metadata["Title"], info.Metadata["Artist"], info.Metadata["Album"]));
         Assert.Equal(10 * 417 * 8 / 128_000.0, info.Duration!.Value.TotalSeconds, 3);
         Assert.Equal((MediaLibraryPreviewOrigin.DerivedFromFile, "image/png"), (cover.Origin, cover.MimeType));
         Assert.Equal(Png, File.ReadAllBytes(new Uri(cover.Uri!).LocalPath));
@@ -176,7 +176,7 @@ public class FileInfoProviderTests : IAsyncLifetime
         return stream.ToArray();
     }
 
-    /// <summary>An ID3v2.3 tag (UTF-8 title, UTF-16 artist, PNG picture) and ten 128 kbit/s frames.</summary>
+    /// <summary>An ID3v2.3 tag (UTF-8 title, UTF-16 artist and big-endian album, PNG picture) and ten 128 kbit/s frames.</summary>
     private static byte[] BuildMp3()
     {
         static byte[] Frame(string id, byte[] content) =>
@@ -186,6 +186,7 @@ public class FileInfoProviderTests : IAsyncLifetime
         [
             .. Frame("TIT2", [3, .. Encoding.UTF8.GetBytes("Song")]),
             .. Frame("TPE1", [1, .. Encoding.Unicode.GetPreamble(), .. Encoding.Unicode.GetBytes("Artist")]),
+            .. Frame("TALB", [1, .. Encoding.BigEndianUnicode.GetPreamble(), .. Encoding.BigEndianUnicode.GetBytes("Album")]),
             .. Frame("APIC", [0, .. Encoding.ASCII.GetBytes("image/png"), 0, 3, 0, .. Png]),
         ];
         var size = frames.Length;
