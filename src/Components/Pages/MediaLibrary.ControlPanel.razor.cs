@@ -8,7 +8,7 @@ namespace BrinoRex.Modules.MediaLibrary.Components.Pages;
 
 public partial class MediaLibrary : ComponentBase, IAsyncDisposable
 {
-    private sealed partial class ek
+    private sealed partial class PageScope
     {
         /// <summary>
         /// Writes the side panel's render tree: filters, sources and folders sections, in that
@@ -20,7 +20,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
         {
             __builder4.OpenElement(336, "aside");
             __builder4.AddAttribute(337, "class", "media-library-control-panel");
-            __builder4.AddAttribute(338, "aria-label", apf.L["MediaLibrary.Sidebar"]);
+            __builder4.AddAttribute(338, "aria-label", Owner.L["MediaLibrary.Sidebar"]);
             // Every element here carries the brinorex-media-library attribute. Any style scoped to
             // that attribute will not match an element added without it.
             __builder4.AddAttribute(339, "brinorex-media-library");
@@ -29,7 +29,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             // media-library-panel--filters media-library-panel--collapsed", and an expanded one
             // keeps the two base classes followed by a trailing space.
             __builder4.AddAttribute(341, "class", "media-library-panel media-library-panel--filters " + (model.FiltersCollapsed ? "media-library-panel--collapsed" : null));
-            __builder4.AddAttribute(342, "aria-label", apf.L["MediaLibrary.Filters.Section"]);
+            __builder4.AddAttribute(342, "aria-label", Owner.L["MediaLibrary.Filters.Section"]);
             __builder4.AddAttribute(343, "brinorex-media-library");
             __builder4.OpenElement(344, "div");
             __builder4.AddAttribute(345, "class", "media-library-panel-header");
@@ -44,7 +44,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddMarkupContent(353, "\n                                                ");
             __builder4.OpenElement(354, "span");
             __builder4.AddAttribute(355, "brinorex-media-library");
-            __builder4.AddContent(356, apf.L["MediaLibrary.Filters.Section"]);
+            __builder4.AddContent(356, Owner.L["MediaLibrary.Filters.Section"]);
             __builder4.CloseElement();
             __builder4.AddMarkupContent(357, "\n                                                ");
             __builder4.OpenComponent<BrinoRex.Blazor.Components.SxButton>(358);
@@ -57,14 +57,14 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddAttribute(363, "IconOnly", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
             // The label names the action a click will perform: "Expand" while collapsed,
             // "Collapse" while expanded. It is followed by the localized section name.
-            __builder4.AddAttribute(364, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>((model.FiltersCollapsed ? "Expand" : "Collapse") + " " + apf.L["MediaLibrary.Filters.Section"]));
+            __builder4.AddAttribute(364, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>((model.FiltersCollapsed ? "Expand" : "Collapse") + " " + Owner.L["MediaLibrary.Filters.Section"]));
             // AgentLabel and the data-media-library-action value are fixed strings, not localized
             // ones. They stay the same whatever the UI language.
             __builder4.AddAttribute(365, "AgentLabel", "Toggle media library filters section");
             __builder4.AddAttribute(366, "data-media-library-action", "toggle-filters-section");
-            // Passing apf as the callback receiver makes that component re-render after the toggle
+            // Passing Owner as the callback receiver makes that component re-render after the toggle
             // runs. That re-render is how the new collapsed state reaches this markup.
-            __builder4.AddAttribute(367, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(apf, new Action(model.ToggleFiltersCollapsed)));
+            __builder4.AddAttribute(367, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(Owner, new Action(model.ToggleFiltersCollapsed)));
             __builder4.CloseComponent();
             // This closes the title div. The toggle button therefore sits inside the title, and
             // the add button that follows sits beside the title in the header.
@@ -76,11 +76,11 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddAttribute(372, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Medium));
             __builder4.AddAttribute(373, "IconStart", "plus");
             __builder4.AddAttribute(374, "IconOnly", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder4.AddAttribute(375, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>(apf.L["MediaLibrary.Filter.Create"]));
+            __builder4.AddAttribute(375, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>(Owner.L["MediaLibrary.Filter.Create"]));
             __builder4.AddAttribute(376, "AgentLabel", "Create media library filter");
             __builder4.AddAttribute(377, "data-media-library-action", "create-filter");
             // Clicking add opens the create-filter dialog and does not change the collapsed state.
-            __builder4.AddAttribute(378, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(apf, new Action(model.OpenCreateFilterDialog)));
+            __builder4.AddAttribute(378, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(Owner, new Action(model.OpenCreateFilterDialog)));
             __builder4.CloseComponent();
             // This closes the header. The tree that follows is a sibling of the header, inside the
             // section.
@@ -92,9 +92,9 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             {
                 __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree.SxTreeView>(379);
                 __builder4.AddAttribute(380, "Items", model.FilterTreeItems);
-                // The handler returns a Task. EventCallback awaits it before re-rendering apf, so
+                // The handler returns a Task. EventCallback awaits it before re-rendering Owner, so
                 // any changes made after the await are shown.
-                __builder4.AddAttribute(381, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(apf, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleFilterTreeSelectedAsync)));
+                __builder4.AddAttribute(381, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(Owner, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleFilterTreeSelectedAsync)));
                 __builder4.AddAttribute(382, "ItemActionsPlacement", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Models.TreeItemActionsPlacement>(BrinoRex.Blazor.Models.TreeItemActionsPlacement.TrailingRow));
                 // Row actions are built from model, so each render passes the current model into
                 // the filter actions.
@@ -108,7 +108,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddMarkupContent(385, "\n\n                                    ");
             __builder4.OpenElement(386, "section");
             __builder4.AddAttribute(387, "class", "media-library-panel media-library-panel--sources " + (model.SourcesCollapsed ? "media-library-panel--collapsed" : null));
-            __builder4.AddAttribute(388, "aria-label", apf.L["MediaLibrary.Sources"]);
+            __builder4.AddAttribute(388, "aria-label", Owner.L["MediaLibrary.Sources"]);
             __builder4.AddAttribute(389, "brinorex-media-library");
             __builder4.OpenElement(390, "div");
             __builder4.AddAttribute(391, "class", "media-library-panel-header");
@@ -123,7 +123,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddMarkupContent(399, "\n                                                ");
             __builder4.OpenElement(400, "span");
             __builder4.AddAttribute(401, "brinorex-media-library");
-            __builder4.AddContent(402, apf.L["MediaLibrary.Sources"]);
+            __builder4.AddContent(402, Owner.L["MediaLibrary.Sources"]);
             __builder4.CloseElement();
             __builder4.AddMarkupContent(403, "\n                                                ");
             __builder4.OpenComponent<BrinoRex.Blazor.Components.SxButton>(404);
@@ -132,10 +132,10 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddAttribute(407, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Small));
             __builder4.AddAttribute(408, "IconStart", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>(model.SourcesCollapsed ? "chevron-right" : "chevron-down"));
             __builder4.AddAttribute(409, "IconOnly", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder4.AddAttribute(410, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>((model.SourcesCollapsed ? "Expand" : "Collapse") + " " + apf.L["MediaLibrary.Sources"]));
+            __builder4.AddAttribute(410, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>((model.SourcesCollapsed ? "Expand" : "Collapse") + " " + Owner.L["MediaLibrary.Sources"]));
             __builder4.AddAttribute(411, "AgentLabel", "Toggle media library sources section");
             __builder4.AddAttribute(412, "data-media-library-action", "toggle-sources-section");
-            __builder4.AddAttribute(413, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(apf, new Action(model.ToggleSourcesCollapsed)));
+            __builder4.AddAttribute(413, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(Owner, new Action(model.ToggleSourcesCollapsed)));
             __builder4.CloseComponent();
             __builder4.CloseElement();
             __builder4.AddMarkupContent(414, "\n                                            ");
@@ -145,10 +145,10 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddAttribute(418, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Medium));
             __builder4.AddAttribute(419, "IconStart", "plus");
             __builder4.AddAttribute(420, "IconOnly", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder4.AddAttribute(421, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>(apf.L["MediaLibrary.AddSource"]));
+            __builder4.AddAttribute(421, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>(Owner.L["MediaLibrary.AddSource"]));
             __builder4.AddAttribute(422, "AgentLabel", "Add media source");
             __builder4.AddAttribute(423, "data-media-library-action", "add-source");
-            __builder4.AddAttribute(424, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(apf, new Action(model.OpenAddSourceDialog)));
+            __builder4.AddAttribute(424, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(Owner, new Action(model.OpenAddSourceDialog)));
             __builder4.CloseComponent();
             __builder4.CloseElement();
             // As with filters, collapsing removes the source tree from the render tree instead of
@@ -157,7 +157,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             {
                 __builder4.OpenComponent<BrinoRex.Blazor.Components.SxTree.SxTreeView>(425);
                 __builder4.AddAttribute(426, "Items", model.SourceTreeItems);
-                __builder4.AddAttribute(427, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(apf, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleSourceTreeSelectedAsync)));
+                __builder4.AddAttribute(427, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(Owner, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleSourceTreeSelectedAsync)));
                 __builder4.AddAttribute(428, "ItemActionsPlacement", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Models.TreeItemActionsPlacement>(BrinoRex.Blazor.Models.TreeItemActionsPlacement.TrailingRow));
                 __builder4.AddAttribute(429, "ItemActions", MediaLibrary.RenderSourceTreeActions(model));
                 __builder4.AddAttribute(430, "Class", "media-library-source-tree");
@@ -169,7 +169,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddMarkupContent(431, "\n\n                                    ");
             __builder4.OpenElement(432, "section");
             __builder4.AddAttribute(433, "class", "media-library-panel media-library-panel--folders " + (model.FoldersCollapsed ? "media-library-panel--collapsed" : null));
-            __builder4.AddAttribute(434, "aria-label", apf.L["MediaLibrary.Folders"]);
+            __builder4.AddAttribute(434, "aria-label", Owner.L["MediaLibrary.Folders"]);
             __builder4.AddAttribute(435, "brinorex-media-library");
             __builder4.OpenElement(436, "div");
             __builder4.AddAttribute(437, "class", "media-library-panel-header");
@@ -184,7 +184,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddMarkupContent(445, "\n                                                ");
             __builder4.OpenElement(446, "span");
             __builder4.AddAttribute(447, "brinorex-media-library");
-            __builder4.AddContent(448, apf.L["MediaLibrary.Folders"]);
+            __builder4.AddContent(448, Owner.L["MediaLibrary.Folders"]);
             __builder4.CloseElement();
             __builder4.AddMarkupContent(449, "\n                                                ");
             __builder4.OpenComponent<BrinoRex.Blazor.Components.SxButton>(450);
@@ -193,10 +193,10 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder4.AddAttribute(453, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Small));
             __builder4.AddAttribute(454, "IconStart", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>(model.FoldersCollapsed ? "chevron-right" : "chevron-down"));
             __builder4.AddAttribute(455, "IconOnly", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder4.AddAttribute(456, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>((model.FoldersCollapsed ? "Expand" : "Collapse") + " " + apf.L["MediaLibrary.Folders"]));
+            __builder4.AddAttribute(456, "AriaLabel", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String?>((model.FoldersCollapsed ? "Expand" : "Collapse") + " " + Owner.L["MediaLibrary.Folders"]));
             __builder4.AddAttribute(457, "AgentLabel", "Toggle media library folders section");
             __builder4.AddAttribute(458, "data-media-library-action", "toggle-folders-section");
-            __builder4.AddAttribute(459, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(apf, new Action(model.ToggleFoldersCollapsed)));
+            __builder4.AddAttribute(459, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(Owner, new Action(model.ToggleFoldersCollapsed)));
             __builder4.CloseComponent();
             __builder4.CloseElement();
             // Two closes in a row: the first ends the title div, the second ends the header. There
@@ -212,7 +212,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                 __builder4.AddAttribute(461, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.TypographyVariant>(BrinoRex.Blazor.Components.TypographyVariant.Small));
                 __builder4.AddAttribute(462, "Class", "media-library-muted");
                 __builder4.AddAttribute(463, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                    __builder5.AddContent(464, apf.L["MediaLibrary.Folders.Empty"]);
+                    __builder5.AddContent(464, Owner.L["MediaLibrary.Folders.Empty"]);
                 })
                 );
                 __builder4.CloseComponent();
@@ -232,8 +232,8 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                 __builder4.AddAttribute(471, "ExpandIcon", "chevron-down");
                 // Only the folder tree reacts to expand and collapse events. The filter and source
                 // trees wire selection alone.
-                __builder4.AddAttribute(472, "OnExpandedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(apf, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleFolderExpandedAsync)));
-                __builder4.AddAttribute(473, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(apf, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleFolderSelectedAsync)));
+                __builder4.AddAttribute(472, "OnExpandedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(Owner, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleFolderExpandedAsync)));
+                __builder4.AddAttribute(473, "OnSelectedChange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<BrinoRex.Blazor.Components.SxTree.SxTreeItemData>(Owner, new Func<BrinoRex.Blazor.Components.SxTree.SxTreeItemData, System.Threading.Tasks.Task>(model.HandleFolderSelectedAsync)));
                 __builder4.AddAttribute(474, "ItemActionsPlacement", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Models.TreeItemActionsPlacement>(BrinoRex.Blazor.Models.TreeItemActionsPlacement.TrailingRow));
                 // Unlike the filter and source actions, folder row actions are built without the
                 // model.

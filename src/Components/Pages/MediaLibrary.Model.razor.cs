@@ -43,72 +43,55 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
 
     private bool IsItemFavorite(MediaLibraryItem item) => model.IsFavorite(item.Id);
 
-    private void of(RenderTreeBuilder __builder4) => __builder4.AddContent(694, L["MediaLibrary.Filter.Hint"]);
+    private void RenderFilterHint(RenderTreeBuilder __builder4) => __builder4.AddContent(694, L["MediaLibrary.Filter.Hint"]);
 
-    private void og(RenderTreeBuilder __builder4) => __builder4.AddContent(714, L["Common.Cancel"]);
+    private void RenderCancelText(RenderTreeBuilder __builder4) => __builder4.AddContent(714, L["Common.Cancel"]);
 
-    private void op(RenderTreeBuilder __builder4) => __builder4.AddContent(992, L["MediaLibrary.Source.RemoveReferenceHint"]);
+    private void RenderRemoveReferenceHint(RenderTreeBuilder __builder4) => __builder4.AddContent(992, L["MediaLibrary.Source.RemoveReferenceHint"]);
 
-    private void oq(RenderTreeBuilder __builder4) => __builder4.AddContent(1001, L["MediaLibrary.Source.KeepReferences"]);
+    private void RenderKeepReferencesText(RenderTreeBuilder __builder4) => __builder4.AddContent(1001, L["MediaLibrary.Source.KeepReferences"]);
 
-    private void os(RenderTreeBuilder __builder4) => __builder4.AddContent(1008, L["MediaLibrary.Source.ConfirmRemoveAllReferences"]);
+    private void RenderConfirmRemoveAllReferencesText(RenderTreeBuilder __builder4) => __builder4.AddContent(1008, L["MediaLibrary.Source.ConfirmRemoveAllReferences"]);
 
-    private sealed partial class ek
+    private sealed partial class PageScope
     {
-        public MediaLibrary apf = default!;
+        public MediaLibrary Owner = default!;
         public MediaLibraryPageModel model = default!;
-        public RenderFragment? apu;
-        public RenderFragment? apw;
-        public Action<string>? aqg;
-        public Action<string>? aqh;
-        public RenderFragment? aqi;
-        public RenderFragment? aqj;
-        public RenderFragment? aqk;
+        public RenderFragment? workspaceContent;
+        public RenderFragment? controlPanelContent;
+        public Action<string>? filterEditorNameChanged;
+        public Action<string>? filterEditorKeywordChanged;
+        public RenderFragment? filterEditorErrorContent;
+        public RenderFragment? filterEditorActionTextContent;
+        public RenderFragment? removeAllSourcesMessageContent;
 
-        public MediaLibrary Owner => apf;
-
-        internal void aqo(RenderTreeBuilder __builder4) => apf.RenderMain(__builder4);
-
-        internal void ard(RenderTreeBuilder __builder4) => RenderControlPanel(__builder4);
-
-        internal void arg(RenderTreeBuilder __builder3) => apf.RenderSourceDialog()(__builder3);
-
-        internal void asa(RenderTreeBuilder __builder4) => RenderRemoveAllSourcesMessage(__builder4);
+        internal void RenderSourceDialog(RenderTreeBuilder __builder3) => Owner.RenderSourceDialog()(__builder3);
     }
 
-    private sealed partial class el
+    private sealed partial class RenderScope
     {
-        public MediaLibrary.ek Page => ase;
+        internal void RenderSourceProperties(RenderTreeBuilder __builder3) => Page.Owner.RenderSourceProperties(__builder3, Page.model, sourceSummary);
 
-        internal void asu(RenderTreeBuilder __builder3) => ase.apf.RenderSourceProperties(__builder3, ase.model, sourceSummary);
-
-        internal void asz(RenderTreeBuilder __builder3) => ase.apf.RenderRemoveSourceConfirm(__builder3, ase.model, removeSummary);
+        internal void RenderRemoveSourceConfirm(RenderTreeBuilder __builder3) => Page.Owner.RenderRemoveSourceConfirm(__builder3, Page.model, removeSummary);
     }
 
     /// <summary>
     /// Scope of the item-properties dialog.
     /// </summary>
-    private sealed class em
+    private sealed class PropertiesScope
     {
-        public MediaLibrary.el atk = default!;
+        public MediaLibrary.RenderScope Selection = default!;
         public MediaLibraryFileInfo? info;
 
-        internal void atl(RenderTreeBuilder __builder3) => atk.ase.apf.PropertiesDialogBody(atk.item)(__builder3);
+        internal void RenderPropertiesDialogBody(RenderTreeBuilder __builder3) => Selection.Page.Owner.PropertiesDialogBody(Selection.item)(__builder3);
     }
 
     /// <summary>
-    /// Scope of the player dialog; PlayerDetailScope holds its values and renders it.
+    /// Scope of the player dialog: its values, rendered by PlayerDetail.
     /// </summary>
-    private sealed class en : PlayerDetailScope
+    private sealed partial class PlayerDetailScope
     {
-        public MediaLibrary.el atm { get => Selection; set => Selection = value; }
-
-        internal void atn(RenderTreeBuilder __builder3) => PlayerDetail(__builder3);
-    }
-
-    private partial class PlayerDetailScope
-    {
-        public MediaLibrary.el Selection = default!;
+        public MediaLibrary.RenderScope Selection = default!;
         public string? uri;
         public string? playerPosterUri;
         public MediaLibraryPreviewResult? playbackPreview;

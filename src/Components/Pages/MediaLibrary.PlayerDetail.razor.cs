@@ -11,7 +11,7 @@ namespace BrinoRex.Modules.MediaLibrary.Components.Pages;
 /// </summary>
 public partial class MediaLibrary : ComponentBase, IAsyncDisposable
 {
-    private partial class PlayerDetailScope
+    private sealed partial class PlayerDetailScope
     {
         /// <summary>
         /// Builds the player markup by hand. Every sequence number is a fixed literal that Blazor's
