@@ -46,13 +46,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder2.AddComponentParameter(479, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsAddSourceOpen));
             // Only a close request is forwarded to the model. An open=true notification is
             // ignored, because opening is driven by the model's own flag.
-            __builder2.AddComponentParameter(480, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>((bool open) =>
-            {
-                if (!open)
-                {
-                    model.CloseAddSourceEditor();
-                }
-            })));
+            __builder2.AddComponentParameter(480, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>(HandleAddSourceEditorOpenChanged)));
             __builder2.AddComponentParameter(481, "Title", RuntimeHelpers.TypeCheck<string>(model.SourceEditorTitle));
             // The width is capped at 42rem but never exceeds the viewport minus the spacing
             // margin. For example, with a 16px root size and a 500px-wide screen, the viewport
@@ -64,13 +58,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             __builder2.AddMarkupContent(647, "\n\n        ");
             __builder2.OpenComponent<SxDialog>(648);
             __builder2.AddComponentParameter(649, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsFilterEditorOpen));
-            __builder2.AddComponentParameter(650, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>((bool open) =>
-            {
-                if (!open)
-                {
-                    model.CloseFilterEditor();
-                }
-            })));
+            __builder2.AddComponentParameter(650, "OpenChanged", Owner.FilterEditorOpenChanged);
             __builder2.AddComponentParameter(651, "Title", RuntimeHelpers.TypeCheck<string>(model.FilterEditorTitle));
             __builder2.AddComponentParameter(652, "Width", "min(36rem, calc(100vw - var(--sx-spacing-xl)))");
             __builder2.AddAttribute(653, "ChildContent",
@@ -83,13 +71,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             {
                 __builder2.OpenComponent<SxDialog>(715);
                 __builder2.AddComponentParameter(716, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsSourcePropertiesOpen));
-                __builder2.AddComponentParameter(717, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>((bool open) =>
-                {
-                    if (!open)
-                    {
-                        model.CloseSourceProperties();
-                    }
-                })));
+                __builder2.AddComponentParameter(717, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>(HandleSourcePropertiesOpenChanged)));
                 __builder2.AddComponentParameter(718, "Title", RuntimeHelpers.TypeCheck<string>(Owner.L["MediaLibrary.Source.Properties"]));
                 __builder2.AddComponentParameter(719, "Width", "min(40rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(720, "ChildContent",
@@ -103,13 +85,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             {
                 __builder2.OpenComponent<SxDialog>(939);
                 __builder2.AddComponentParameter(940, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsRemoveSourceConfirmOpen));
-                __builder2.AddComponentParameter(941, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>((bool open) =>
-                {
-                    if (!open)
-                    {
-                        model.CancelRemoveSource();
-                    }
-                })));
+                __builder2.AddComponentParameter(941, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>(HandleRemoveSourceConfirmOpenChanged)));
                 __builder2.AddComponentParameter(942, "Title", RuntimeHelpers.TypeCheck<string>(Owner.L["MediaLibrary.Source.RemoveConfirm.Title"]));
                 __builder2.AddComponentParameter(943, "Width", "min(34rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(944, "ChildContent",
@@ -120,13 +96,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
             // times and is shown or hidden only through its Open flag.
             __builder2.OpenComponent<SxDialog>(974);
             __builder2.AddComponentParameter(975, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsRemoveAllSourcesConfirmOpen));
-            __builder2.AddComponentParameter(976, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>((bool open) =>
-            {
-                if (!open)
-                {
-                    model.CancelRemoveAllSources();
-                }
-            })));
+            __builder2.AddComponentParameter(976, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>(HandleRemoveAllSourcesConfirmOpenChanged)));
             __builder2.AddComponentParameter(977, "Title", RuntimeHelpers.TypeCheck<string>(Owner.L["MediaLibrary.Source.RemoveAllConfirm.Title"]));
             __builder2.AddComponentParameter(978, "Width", "min(34rem, calc(100vw - var(--sx-spacing-xl)))");
             __builder2.AddAttribute(979, "ChildContent",
@@ -193,14 +163,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                 propertiesScope.info = model.ItemPropertiesInfo;
                 __builder2.OpenComponent<SxDialog>(1009);
                 __builder2.AddComponentParameter(1010, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsItemPropertiesOpen));
-                __builder2.AddComponentParameter(1011, "OpenChanged", EventCallback.Factory.Create<bool>(Owner,
-                    new Action<bool>((bool open) =>
-                    {
-                        if (!open)
-                        {
-                            model.CloseItemProperties();
-                        }
-                    })));
+                __builder2.AddComponentParameter(1011, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>(HandleItemPropertiesOpenChanged)));
                 __builder2.AddComponentParameter(1012, "Title", RuntimeHelpers.TypeCheck<string>(Owner.L["MediaLibrary.Item.Properties"]));
                 __builder2.AddComponentParameter(1013, "Width", "min(42rem, calc(100vw - var(--sx-spacing-xl)))");
                 __builder2.AddAttribute(1014, "ChildContent",
@@ -228,14 +191,7 @@ public partial class MediaLibrary : ComponentBase, IAsyncDisposable
                     playerScope.playerInfo = model.ItemPlayerInfo;
                     __builder2.OpenComponent<SxDialog>(1277);
                     __builder2.AddComponentParameter(1278, "Open", RuntimeHelpers.TypeCheck<bool?>(model.IsItemPlayerOpen));
-                    __builder2.AddComponentParameter(1279, "OpenChanged", EventCallback.Factory.Create<bool>(Owner,
-                        new Action<bool>((bool open) =>
-                        {
-                            if (!open)
-                            {
-                                model.CloseItemPlayer();
-                            }
-                        })));
+                    __builder2.AddComponentParameter(1279, "OpenChanged", EventCallback.Factory.Create<bool>(Owner, new Action<bool>(HandleItemPlayerOpenChanged)));
                     // The player title comes from the item's Name, so the dialog header changes
                     // whenever a different item is played.
                     __builder2.AddComponentParameter(1280, "Title", RuntimeHelpers.TypeCheck<string>(playerScope.Selection.playerItem.Name));
